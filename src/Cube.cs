@@ -1,0 +1,13 @@
+/*
+ * A box given as length, width and height around a centre point.
+ */
+namespace OBBENOR
+{
+	public struct Cube
+	{
+		public float fLength;
+		public float fWidth;
+		public float fHeight;
+		public CHMVector3D oCenter;
+	}
+}

@@ -1,0 +1,23 @@
+/*
+ * Scene message IDs start from SCENE_MESSAGE_BEGIN at 10, so START_ADD_UNIT_TO_SCENE is 11 and
+ * each later entry is one higher, up to CORRECT_BY_BLOCK_CENTOR at 22.
+ */
+namespace OBBENOR
+{
+	public enum ESceneMessage
+	{
+		SCENE_MESSAGE_BEGIN = 10,
+		START_ADD_UNIT_TO_SCENE,
+		ADD_UNIT_TO_SCENE,
+		REMOVE_UNIT_FROM_SCENE,
+		START_MOVE,
+		FACE_TO,
+		STOP_MOVE,
+		START_FREE_CHARGE,
+		STOP_FREE_CHARGE,
+		DOOR_CHANGE,
+		DEBUG_LINE_CHANGE,
+		CHANGE_SCENE_BLOCK,
+		CORRECT_BY_BLOCK_CENTOR,
+	}
+}

@@ -1,0 +1,10 @@
+namespace OBBENOR
+{
+    public class NetServer
+    {
+        public static INetServerProcessor CreateNetServerProcessor()
+        {
+            return new CNetServerProcessor();
+        }
+    }
+}
