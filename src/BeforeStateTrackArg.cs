@@ -1,6 +1,6 @@
 namespace OBBENOR
 {
-    public class BeforeStateTrackArg : Common.SmallCachedObject<BeforeStateTrackArg>
+    public class BeforeStateTrackArg : SmallCachedObject<BeforeStateTrackArg>
     {
         public EMoveType MoveType { get; private set; }
         public uint OldValue { get; private set; }

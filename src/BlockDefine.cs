@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LevelEditor;
-using LevelEditor.LevelDesignTool;
 
 namespace OBBENOR
 {

@@ -1,5 +1,4 @@
 using System;
-using LORLERIX;
 using OBBENOR.common;
 
 namespace OBBENOR

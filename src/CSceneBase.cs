@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Text;
-using UnityNavMeshWrapper;
 
 namespace OBBENOR
 {

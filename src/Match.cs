@@ -457,8 +457,8 @@ namespace OBBENOR.common
             {
                 // These instances give the helper a runtime type to dispatch on and, for container
                 // types, an object to fill.
-                var _key = Activator.CreateInstance(_ktype);
-                var _val = Activator.CreateInstance(_vtype);
+                var _key = _CreateInstance(_ktype);
+                var _val = _CreateInstance(_vtype);
                 UnMarshal(os, ref _key);
                 UnMarshal(os, ref _val);
                 // This goes through the object overload of Add, which type-checks and then calls
