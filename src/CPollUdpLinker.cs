@@ -62,6 +62,11 @@ namespace OBBENOR
         public static Int32 UDP_MIN_WAIT_ACK_SEND_PACK_COUNT = 1000;
         public static Int32 UDP_MIN_RECV_PACK_COUNT = 1000;
         /// <summary>
+        /// IDs up to this one are control packets (UDP_DATA_PACKET_FLAG); data packets are numbered
+        /// from the next one.
+        /// </summary>
+        public const UInt64 UDP_RESET_ID_COUNT = 16;
+        /// <summary>
         /// Shared by every instance and keyed by tick count. _Close parks each closed data socket
         /// here after sending the reset.
         /// </summary>

@@ -131,25 +131,25 @@ namespace OBBENOR
             uint dwProtocolID = roProtocol.GetProtocolID();
             switch (dwProtocolID)
             {
-                case (uint)EProtocol.PTC_KEEP_LIVE:
+                case (uint)EPtcID.PtcKeepLive:
                     {
                         CPtcKeepLiveAck roPtcKeepLiveAck = new CPtcKeepLiveAck();
                         Send(roPtcKeepLiveAck, 0);
                         m_bRecvKeepLive = true;
                         return;
                     }
-                case (uint)EProtocol.PTC_KEEP_LIVE_ACK:
+                case (uint)EPtcID.PtcKeepLiveAck:
                     {
                         m_bRecvKeepLive = true;
                         return;
                     }
-                case (uint)EProtocol.PTC_NEW_SESSION_SUCCESS:
+                case (uint)EPtcID.PtcNewSessionSuccess:
                     {
                         CPtcNewSessionSuccess roPtcNewSessionSuccess = roProtocol as CPtcNewSessionSuccess;
                         m_pNetServerProcessor.OnSessionConnect(m_dwTcpLinkID, roPtcNewSessionSuccess.m_qwSessionID);
                         break;
                     }
-                case (uint)EProtocol.PTC_RECONNECT_SESSION_SUCCESS:
+                case (uint)EPtcID.PtcReconnectSessionSuccess:
                     {
                         CPtcReconnectSessionSuccess roPtcReconnectSessionSuccess = roProtocol as CPtcReconnectSessionSuccess;
                         m_pNetServerProcessor.OnSessionReconnect(m_dwTcpLinkID,
@@ -157,17 +157,17 @@ namespace OBBENOR
                             roPtcReconnectSessionSuccess.m_dwPtcSeq);
                         break;
                     }
-                case (uint)EProtocol.PTC_CLOSE_SESSION:
+                case (uint)EPtcID.PtcCloseSession:
                     {
                         m_pNetServerProcessor.SessionCloseByTcpLinkID(m_dwTcpLinkID);
                         break;
                     }
-                case (uint)EProtocol.PTC_REQ_RECV_SEQ:
+                case (uint)EPtcID.PtcReqRecvSeq:
                     {
                         m_pNetServerProcessor.NetworkCallBack.OnProcessPtcReqRecvSeq(m_dwTcpLinkID);
                         break;
                     }
-                case (uint)EProtocol.PTC_ACK_RECV_SEQ:
+                case (uint)EPtcID.PtcAckRecvSeq:
                     {
                         CPtcAckRecvSeq roPtcAckRecvSeq = roProtocol as CPtcAckRecvSeq;
                         m_pNetServerProcessor.NetworkCallBack.OnProcessPtcAckRecvSeq(m_dwTcpLinkID, roPtcAckRecvSeq.m_dwPtcSeq);

@@ -6,4 +6,5 @@ namespace OBBENOR
 {
 	public delegate void ProtocolHandlerDelegate(uint dwProtocolID, object oProtocol, object oExtendProtocol);
 	public delegate void RpcHandlerDelegate(uint dwProtocolID, object oArg, object oRes, object oExtendRes);
+	public delegate void SendProtocolHandlerDelegate(uint dwProtocolID, object oProtocol);
 }

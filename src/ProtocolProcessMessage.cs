@@ -12,7 +12,7 @@ namespace OBBENOR
 
         public ProtocolProcessMessage(List<ProtocolHandlerDelegate> oVecProtocolHandlerDelegate, uint dwProtocolID,
                                       object oProtocol, object oExtendProtocol)
-            : base((uint) MSG_CLASS_ID.S2C_PROTOCOL_MESSAGE)
+            : base((uint) E_COMMON_MESSAGEID.E_CMID_PROTOCOL)
         {
             m_oVecProtocolHandlerDelegate = oVecProtocolHandlerDelegate;
             m_dwProtocolID = dwProtocolID;

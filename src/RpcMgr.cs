@@ -147,7 +147,7 @@ namespace OBBENOR
             CRpcData res = new CRpcData();
             res.Init(false, pDelayRpcInfo.GetRpcHandle(), roRes, null);
 
-            if(!pPeerLink.GetProtocolProcessor().Send(pPeerLink.SessionID, pDelayRpcInfo.GetProtocolID(), res))
+            if(!pPeerLink.GetProtocolProcessor().Send(pPeerLink.SessionID, pDelayRpcInfo.GetProtocolID(), res, 0))
             {
                 RemoveDelayRpc(dwDelayRpcID);
                 return false;

@@ -12,7 +12,7 @@ namespace OBBENOR
 
         public RpcReplyMessage(List<RpcHandlerDelegate> oVecRpcHandlerDelegate, uint dwProtocolID, object oArg,
             object oRes, object oExtendRes)
-            : base((uint)MSG_CLASS_ID.S2C_RPC_REPLY_MESSAGE)
+            : base((uint)E_COMMON_MESSAGEID.E_CMID_RPCREPLY)
         {
             this.m_oVecRpcHandlerDelegate = oVecRpcHandlerDelegate;
             m_dwProtocolID = dwProtocolID;

@@ -9,7 +9,7 @@ namespace OBBENOR
         private object m_oArg;
 
         public RpcTimeOutMessage(List<RpcTimeOutHandlerDelegate> oVecRpcHandlerDelegate, uint dwProtocolID, object oArg)
-            : base((uint)MSG_CLASS_ID.S2C_RPC_TIME_OUT_MESSAGE)
+            : base((uint)E_COMMON_MESSAGEID.E_CMID_RPCTIMEOUT)
         {
             this.m_oVecRpcHandlerDelegate = oVecRpcHandlerDelegate;
             m_dwProtocolID = dwProtocolID;
