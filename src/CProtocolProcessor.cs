@@ -89,7 +89,9 @@ namespace OBBENOR
         /// </summary>
         public bool Send(CProtocol roProtocol, uint dwPtcSeq)
         {
+            _OnSendHandler(m_pNetServerProcessor.ProtocolCfgMgr.GetBeforeSendProtocolHandlerDelegate(roProtocol.GetProtocolID()), roProtocol.GetProtocolID(), roProtocol);
             if (!Send(0, roProtocol.GetProtocolID(), roProtocol, dwPtcSeq)) return false;
+            _OnSendHandler(m_pNetServerProcessor.ProtocolCfgMgr.GetAfterSendProtocolHandlerDelegate(roProtocol.GetProtocolID()), roProtocol.GetProtocolID(), roProtocol);
             return true;
         }
         /// <summary>
@@ -97,8 +99,21 @@ namespace OBBENOR
         /// </summary>
         public bool Send(uint dwProtocolID, COctetsStream roOctetsStream, uint dwPtcSeq)
         {
+            _OnSendHandler(m_pNetServerProcessor.ProtocolCfgMgr.GetBeforeSendProtocolHandlerDelegate(dwProtocolID), dwProtocolID, roOctetsStream);
             if (!Send(0, dwProtocolID, roOctetsStream, dwPtcSeq)) return false;
+            _OnSendHandler(m_pNetServerProcessor.ProtocolCfgMgr.GetAfterSendProtocolHandlerDelegate(dwProtocolID), dwProtocolID, roOctetsStream);
             return true;
+        }
+        /// <summary>
+        /// 执行发送前或发送后处理器
+        /// </summary>
+        private void _OnSendHandler(System.Collections.Generic.List<SendProtocolHandlerDelegate> oVecHandler, uint dwProtocolID, object oProtocol)
+        {
+            if (oVecHandler == null) return;
+            for (int i = 0; i < oVecHandler.Count; i++)
+            {
+                oVecHandler[i](dwProtocolID, oProtocol);
+            }
         }
         /// <summary>
         /// 发送流协议
@@ -427,6 +442,7 @@ namespace OBBENOR
 
                 pRpc.SetRpcHandle(rpcTag.GetRpcHandle());
                 pRpc.SetTcpLinkID(m_pPeerLink.GetTcpLinkID());
+                pRpc.SetNetServerProcessor(m_pNetServerProcessor);
                 pRpc.ResetDelayRpcFlag();
 
                 pRpc.CreateNewRes();

@@ -83,6 +83,14 @@ namespace OBBENOR
         {
             return m_bDelay;
         }
+        /// <summary>
+        /// 在OnCall中调用：不立即回应，返回延后ID，之后用INetServerProcessor.ReplyDelayRpc回应
+        /// </summary>
+        public uint DelayRpc(uint dwTimeOut)
+        {
+            m_bDelay = true;
+            return m_pNetServerProcessor.DelayRpc(m_dwProtocolID, m_dwTcpLinkID, m_dwRpcHandle, dwTimeOut);
+        }
         public void SetRpcHandle(uint dwRpcHandle)
         {
             m_dwRpcHandle = dwRpcHandle;

@@ -57,10 +57,7 @@ namespace OBBENOR
         public override COctetsStream UnMarshal(COctetsStream os)
         {
             os.UnMarshal(ref m_dwRpcHandle);
-            if ((m_dwRpcHandle & 0x80000000) != 0)
-            {
-                m_bIsCaller = true;
-            }
+            m_bIsCaller = (m_dwRpcHandle & 0x80000000) != 0;
             m_dwRpcHandle = m_dwRpcHandle & 0x7FFFFFFF;
             return os;
         }

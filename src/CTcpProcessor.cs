@@ -149,7 +149,8 @@ namespace OBBENOR
             {
                 this.m_oListTcpLinker[(int) num].ProcessMsg();
             }
-            while ((num < dwCount) && (this.m_oTcpEventQueue.Count > 0))
+            num = 0;
+            while ((dwCount == 0 || num < dwCount) && (this.m_oTcpEventQueue.Count > 0))
             {
                 this.m_pTcpEventLock.Lock();
                 CTcpEvent obj2 = this.m_oTcpEventQueue.Dequeue();

@@ -69,6 +69,12 @@ namespace OBBENOR
 		uint CallLuaRpc(uint dwTcpLinkID, uint dwRpcID, uint dwRpcTimeOut, string strRpcName, COctetsStream roOctetsStream, uint dwPtcSeq, uint dwOldRpcHandle, bool bNeedSessionSuccess);
 
 		/// <summary>
+		/// 延后回应对端调用的RPC（CRpc.DelayRpc），之后ReplyDelayRpc发送回应
+		/// </summary>
+		uint DelayRpc(uint dwRpcID, uint dwTcpLinkID, uint dwRpcHandle, uint dwTimeOut);
+		bool ReplyDelayRpc(uint dwDelayRpcID, CData roRes);
+
+		/// <summary>
 		/// 返回处理的条数，用于判断进程是否处于繁忙状态。volatile的状态标量在这种场合下不能保证0延时得到通知，所以进程繁忙程度的判断往往需要查询一段时间之内的信息。
 		/// </summary>
 		/// <param name="dwCount"></param>
