@@ -24,6 +24,13 @@ namespace OBBENOR
 
         public static uint sm_dwBigRectCount = 10;
 
+        public const float G_POPO_PER_M = 100f; // 每米的popo(厘米)数
+
+        static BlockDefine()
+        {
+            Init();
+        }
+
         public static void Init()
         {
             // 分配数组

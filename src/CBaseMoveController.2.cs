@@ -132,7 +132,7 @@ namespace OBBENOR
             if (bFirst || m_oMoveByPathData.m_oVecPath.Count <= 0 || oDestPos != m_oMoveByPathData.m_oVecPath[m_oMoveByPathData.m_oVecPath.Count - 1])
             {
                 this.oVecPath.Clear();
-                this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy, this.m_oCurPos, oDestPos, this.oVecPath, uint.MaxValue, true);
+                this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy as CTileBaseDynamicBlockProxy, this.m_oCurPos, oDestPos, this.oVecPath, uint.MaxValue, true);
             }
             else
             {
@@ -149,17 +149,17 @@ namespace OBBENOR
                 if (m_oMoveByPathData.m_nCurPathIndex + 1 > m_oMoveByPathData.m_oVecPath.Count - 1)
                 {
                     oVecPath.Clear();
-                    this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy, this.m_oCurPos, oDestPos, oVecPath, uint.MaxValue, true);
+                    this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy as CTileBaseDynamicBlockProxy, this.m_oCurPos, oDestPos, oVecPath, uint.MaxValue, true);
                 }
                 else
                 {
                     CFloatVector2 oTempPos = m_oMoveByPathData.m_oVecPath[m_oMoveByPathData.m_nCurPathIndex + 1];
                     this.oVecPath.Clear();
-                    this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy, this.m_oCurPos, oTempPos, oVecPath, uint.MaxValue, true);
+                    this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy as CTileBaseDynamicBlockProxy, this.m_oCurPos, oTempPos, oVecPath, uint.MaxValue, true);
                     if (oVecPath.Count < 2)
                     {
                         oVecPath.Clear();
-                        this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy, this.m_oCurPos, oDestPos, oVecPath, uint.MaxValue, true);
+                        this.m_pUnitBase.SceneBase.NavigateProxy.Navigate(this.m_pUnitBase.SceneBase.BlockInfo, this.m_pSceneBase.DynamicBlockProxy as CTileBaseDynamicBlockProxy, this.m_oCurPos, oDestPos, oVecPath, uint.MaxValue, true);
                     }
                     else
                     {

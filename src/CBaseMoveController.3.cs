@@ -261,7 +261,7 @@ namespace OBBENOR
 
         StopMoveByVector();
 
-        if(m_eMoveMode != EBaseMoveMode.None && m_eMoveMode != EBaseMoveMode.MoveByTrack)
+        if(m_eMoveMode != EBaseMoveMode.Stop && m_eMoveMode != EBaseMoveMode.MoveByTrack)
         {
             Update();
         }
@@ -338,7 +338,7 @@ namespace OBBENOR
         m_oSmoothProcessData.m_bSmoothProcessing = false;
         m_oWaitStopMoveByServer.m_bHasWaitStopMove = false;
 
-        if(m_eMoveMode != EBaseMoveMode.None && m_eMoveMode != EBaseMoveMode.SpiralMove)
+        if(m_eMoveMode != EBaseMoveMode.Stop && m_eMoveMode != EBaseMoveMode.SpiralMove)
         {
             Update();
         }
@@ -400,7 +400,7 @@ namespace OBBENOR
         m_oSmoothProcessData.m_bSmoothProcessing = false;
         m_oWaitStopMoveByServer.m_bHasWaitStopMove = false;
 
-        if(m_eMoveMode != EBaseMoveMode.None && m_eMoveMode != EBaseMoveMode.MoveToDestByConstSpeed)
+        if(m_eMoveMode != EBaseMoveMode.Stop && m_eMoveMode != EBaseMoveMode.MoveToDestByConstSpeed)
         {
             Update();
         }
@@ -522,7 +522,7 @@ namespace OBBENOR
 			m_oSmoothProcessData.m_bSmoothProcessing = false;
 			m_oWaitStopMoveByServer.m_bHasWaitStopMove = false;
 
-			if (m_eMoveMode != EBaseMoveMode.None)
+			if (m_eMoveMode != EBaseMoveMode.Stop)
 			{
 				Update();
 			}

@@ -458,7 +458,7 @@ namespace OBBENOR
 
                 // 发送停止消息
                 m_pUnitBase.MoveController.ColideRunOnce = true;
-                m_pSceneBase.SceneCallBack.SyncRealyStopMove(m_pUnitBase, m_fFaceDirection, ref m_oCurPos, m_fAirHeight, m_dwMoveStartServerTime, EBaseMoveMode.Stop);
+                m_pSceneBase.SceneCallBack.SyncRealyStopMove(m_pUnitBase, m_fFaceDirection, ref m_oCurPos, m_fAirHeight, m_dwMoveStartServerTime, EBaseMoveMode.Stop, m_eMoveType);
             }
         }
 

@@ -312,7 +312,7 @@ namespace OBBENOR
                     // 靠墙是正向，还是反向靠墙
                     bool bForward = angle <= 90 || angle >= 270;
 
-                    if (m_pUnitBase.MoveController.StateTrack(null, wallDirection, (float)BlockDefine.To360Angle(wallDirection + (bForward ? 0 : 180)), m_oMoveByTrackData.m_dwWallNextID))
+                    if (m_pUnitBase.MoveController.StateTrack(null, wallDirection, (float)BlockDefine.To360Angle(wallDirection + (bForward ? 0 : 180)), m_oMoveByTrackData.m_dwWallNextID, false))
                     {
                         return;
                     }
@@ -344,7 +344,7 @@ namespace OBBENOR
                     }
                     else
                     {
-                        if (m_pUnitBase.MoveController.StateTrack(null, m_oMoveByTrackData.m_fMoveDirection, FaceDirection, m_oMoveByTrackData.m_dwNextStateTrackID))
+                        if (m_pUnitBase.MoveController.StateTrack(null, m_oMoveByTrackData.m_fMoveDirection, FaceDirection, m_oMoveByTrackData.m_dwNextStateTrackID, false))
                         {
                             return;
                         }

@@ -17,7 +17,7 @@ namespace OBBENOR
         private CFloatVector2 m_oPrePos = new CFloatVector2();
 
 
-        private float m_fAirHeight = 0;
+        private float m_fAirHeight2 = 0;
         private float m_fAirPhi = 0;
 
         private bool m_bInAir = false;
@@ -465,7 +465,7 @@ namespace OBBENOR
 
                 m_nLastUpdateTimeStamp = m_oSmoothProcessData.m_nStartSmoothLocalTimeStamp + m_oSmoothProcessData.m_dwSmoothProcessTime;
 
-                float moveDistance = BlockDefine.Distance(lastPos, m_oCurPos);
+                float moveDistance = (float)BlockDefine.Distance(lastPos, m_oCurPos);
             }
             else
             {
@@ -474,7 +474,7 @@ namespace OBBENOR
                 m_oCurPos.m_fX = m_oSmoothProcessData.A * t * t * t + m_oSmoothProcessData.B * t * t + m_oSmoothProcessData.C * t + m_oSmoothProcessData.D;
                 m_oCurPos.m_fY = m_oSmoothProcessData.E * t * t * t + m_oSmoothProcessData.F * t * t + m_oSmoothProcessData.G * t + m_oSmoothProcessData.H;
 
-                float fDistance = BlockDefine.Distance(oLastCurPos, m_oCurPos);
+                float fDistance = (float)BlockDefine.Distance(oLastCurPos, m_oCurPos);
 
                 if (m_oSmoothProcessData.m_bSyncFaceDirection)
                 {

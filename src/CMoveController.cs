@@ -1410,7 +1410,7 @@ namespace OBBENOR
                 case EMoveType.SkillCharge:
                     break;
                 default:
-                    if(ColideRunOnce && BaseMoveController.MoveMode == EBaseMoveMode.MoveByPath)
+                    if(ColideRunOnce && BaseMoveController.MoveMode == EBaseMoveMode.StartMoveByPath)
                         break;
                     return false;
             }

@@ -1,5 +1,5 @@
 using LevelEditor;
-using LevelEditor.LevelEditorBlock;
+using static LevelEditor.LevelEditorBlock;
 using System.Collections.Generic;
 using System;
 using System.Linq;
@@ -1914,13 +1914,13 @@ namespace OBBENOR
             return true;
         }
 
-        public bool GetGroundPoint(float x, float z, out CHMVector3D highestPoint)
+        public bool GetGroundPoint(float x, float z, out CFloatVector3 highestPoint)
         {
             if (m_oHeightMapToolkit != null)
             {
                 return m_oHeightMapToolkit.GetHeight(x, z, out highestPoint);
             }
-            highestPoint = CHMVector3D.INVALID;
+            highestPoint = CFloatVector3.INVALID;
 
             return false;
         }

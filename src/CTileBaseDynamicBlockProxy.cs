@@ -102,7 +102,7 @@ namespace OBBENOR
                     uMouldIndex.m_fHeight = fHeight;
                     uMouldIndex.m_eGroundType = eGroundType;
 
-                    if (pDynamicBlockInfo.HasBlockRectIndex(uMouldIndex))
+                    if (pDynamicBlockInfo.HasBlockRectIndex(uMouldIndex, null))
                     {
                         CFloatVector2 roCenterPos;
                         pDynamicBlockInfo.GetCenterPoint(uMouldIndex, out roCenterPos);
@@ -871,7 +871,7 @@ namespace OBBENOR
             if (!m_oMapDynamicBlockInfo.TryGetValue(strName, out tmpInfo))
             {
                 tmpInfo = new CBlockInfo();
-                if (!tmpInfo.Init(pScene.FileReader, strName))
+                if (!tmpInfo.Init(pScene.FileReader, strName, m_pBlockInfo.GetWidth(), 0f, 0f))
                 {
                     tmpInfo = null;
                     return null;

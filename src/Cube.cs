@@ -8,6 +8,6 @@ namespace OBBENOR
 		public float fLength;
 		public float fWidth;
 		public float fHeight;
-		public CHMVector3D oCenter;
+		public CFloatVector3 oCenter;
 	}
 }

@@ -34,7 +34,7 @@ namespace OBBENOR
 		/// Takes the unit, the move type and subtype and an initial speed fV0, and returns the
 		/// speed to use.
 		/// </summary>
-		float GetSpeed(CUnitBase pUnitBase, EMoveType eMoveType, uint dwMoveSubType, float fV0);
+		float GetSpeed(CUnitBase pUnitBase, EMoveType eMoveType, uint dwMoveSubType, float fV0 = 0f);
 		float GetSteer(CUnitBase pUnitBase, EMoveType eMoveType, uint wMoveSubType);
 		/// <summary>
 		/// Results come back only through out parameters, so implementations must assign each one

@@ -282,4 +282,124 @@ namespace OBBENOR
         {
         }
     }
+    // 以下为服务器同步来的移动状态, 由Sync*State按引用读入
+    public struct SMoveByDirectionState
+    {
+        public float m_fControlRunDirection;
+        public int m_nCurDirOffset;
+        public bool m_bAlongWallFail;
+        public float m_fLastAlongWallUpdateDistance;
+        public float m_fAlongWallTotalDistance;
+        public CFloatVector2 m_oAlongWallStartPos;
+        public CFloatVector2 m_oAlongWallStopPos;
+        public float m_fAlongWallSpeedXiShu;
+        public uint m_dwStartAlongWallLocalTimeStamp;
+        public uint m_dwLastSelectAlongWallDirLocalTimeStamp;
+        public CFloatVector2 m_oControlRunStartPos;
+        public uint m_dwControlRunStartLocalTimeStamp;
+        public int m_nCurControlRunHasCheckBlockIndex;
+        public double m_dLastControlRunUpdateDistance;
+        public double m_dDiscreteSegmentDeltaX;
+        public double m_dDiscreteSegmentDeltaY;
+    }
+    public struct SMoveByTrackState
+    {
+        public string m_strTrackStr;
+        public uint m_dwStartLocalTimeStamp;
+        public CFloatVector2 m_oStartPos;
+        public float m_fAirHeight;
+        public float m_fMoveDirection;
+        public float m_fFaceDirection;
+        public uint m_dwTargetUnitID;
+        public float m_fCutScale;
+        public float m_fTimeScale;
+        public float m_fHorizontalScale;
+        public float m_fVerticalScale;
+        public bool m_bCheckBlock;
+        public bool m_bIsIgnoreUnitColide;
+        public bool m_bAlongUnitMove;
+        public CFloatVector2 m_oStopPos;
+        public bool m_bStoped;
+        public uint m_dwNextStateTrackID;
+        public bool m_bGroundStop;
+        public uint m_dwWallNextID;
+        public uint m_dwMoveTypeMaxTime;
+        public uint m_dwMoveTypeCanBreakTime;
+        public bool m_bAlongWall;
+        public float m_fWallDirection;
+        public bool m_bClock;
+        public bool m_bFinalStoped;
+        public bool m_bStepRun;
+        public CFloatVector2 m_oStepRunDest;
+    }
+    public struct SMoveToDestSpeedState
+    {
+        public CFloatVector2 m_oStartPos;
+        public CFloatVector2 m_oStopPos;
+        public float m_fStopFaceDirection;
+        public float m_fSpeed;
+        public float m_fMoveDirection;
+        public uint m_dwStartLocalTimeStamp;
+        public uint m_dwStopLocalTimeStamp;
+        public uint m_dwDurationTimeStamp;
+        public bool m_bIsIgnoreUnitColide;
+        public bool m_bCheckBlock;
+    }
+    public struct SMoveByPathState
+    {
+        public List<CFloatVector2> m_oVecPath;
+        public CFloatVector2 m_oDestPos;
+        public uint m_dwCurPathIndex;
+        public double m_dCurSegmentDistance;
+        public double m_dLastSegmentUpdateDistance;
+    }
+    public struct SMoveFollowUnitState
+    {
+        public uint m_dwFollowUnitID;
+        public uint m_dwStartLocalTimeStamp;
+        public uint m_dwStopLocalTimeStamp;
+        public float m_fKeepDistance;
+        public bool m_bConstSpeed;
+        public float m_fSpeed;
+        public float m_fSteer;
+        public bool m_bIsIgnoreUnitColide;
+        public float m_fTheta;
+        public float m_fPhi;
+        public bool m_bNofly;
+        public float m_fOffsetAngle;
+        public float m_fStartAirHeight;
+        public string m_strTrackStr;
+        public float m_fTimeScale;
+        public bool m_bArriveStop;
+        public CFloatVector2 m_oLastTargetPos;
+        public float m_fLastTargetHeight;
+        public CFloatVector2 m_oLastOffsetPos;
+    }
+    // 坐标平滑: 三次贝塞尔曲线 x = At^3 + Bt^2 + Ct + D, y = Et^3 + Ft^2 + Gt + H
+    public class SSmoothProcessData
+    {
+        public bool m_bSmoothProcessing;
+        public bool m_bSyncFaceDirection;
+        public uint m_nStartSmoothLocalTimeStamp;
+        public uint m_dwSmoothProcessTime;
+        public float m_fEndFaceDirection;
+        public CFloatVector2 m_oEndPos;
+        public float A, B, C, D, E, F, G, H;
+        public SSmoothProcessData()
+        {
+        }
+    }
+    // 等待服务器的停止移动
+    public class SWaitStopMoveByServer
+    {
+        public bool m_bHasWaitStopMove;
+        public bool m_bHasSyncFace;
+        public float m_fX;
+        public float m_fY;
+        public float m_fFace;
+        public uint m_dwStartTime;
+        public SWaitStopMoveByServer()
+        {
+        }
+    }
 }

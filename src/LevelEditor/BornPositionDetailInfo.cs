@@ -11,7 +11,7 @@ namespace LevelEditor
 	public class BornPositionDetailInfo
 	{
 		public int ID;
-		public CHMVector3D Point;
+		public CFloatVector3 Point;
 		public float Radius;
 		public float Facing;
 		public float LowerOffsetRate;  // 纵向下坡方向的偏移区域

@@ -16,8 +16,8 @@ namespace LevelEditor
 	{
 		public int ID;
 		public string RegionName;
-		public CHMVector3D Position;
-		public CHMVector3D Rotation;
-		public CHMVector3D Scale;
+		public CFloatVector3 Position;
+		public CFloatVector3 Rotation;
+		public CFloatVector3 Scale;
 	}
 }

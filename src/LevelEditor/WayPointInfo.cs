@@ -18,7 +18,7 @@ namespace LevelEditor
 		public int ID;
 		public string WayPointName;
 		public float Radius;
-		public CHMVector3D Point;
+		public CFloatVector3 Point;
 		public EWayPointType WayPointType;
 		public List<int> oVecNextPointIds;
 		public List<float> oVecNextPointDistances;
