@@ -63,6 +63,23 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
+        public void MarshallableObjectsRoundTripAloneAndInAList()
+        {
+            var os = new COctetsStream();
+            os.Marshal(new CFloatVector2(1.5f, -2f));
+            os.Marshal(new List<CFloatVector2> { new CFloatVector2(3f, 4f), new CFloatVector2(-5f, 6.25f) });
+
+            var oPos = new CFloatVector2();
+            oPos.UnMarshal(os);
+            var oVecPos = new List<CFloatVector2>();
+            os.UnMarshal(oVecPos);
+
+            Assert.Equal(new CFloatVector2(1.5f, -2f), oPos);
+            Assert.Equal(new[] { new CFloatVector2(3f, 4f), new CFloatVector2(-5f, 6.25f) }, oVecPos);
+            Assert.True(os.eos());
+        }
+
+        [Fact]
         public void ListDictionaryWithStringKeysKeepsItsOrderThroughTheStream()
         {
             var oSrc = new ListDictionary<string, int>();
