@@ -76,6 +76,7 @@ namespace OBBENOR
             m_fMaxX = ( float )(m_fMinX + ( float )( m_dwRectNumX * m_wRectWidth ));
             m_fMaxY = ( float )(m_fMinY + ( float )( m_dwRectNumY * m_wRectWidth ));
             m_dMaxDistance = Math.Sqrt( ( double )( m_fMaxX - m_fMinX ) * ( m_fMaxX - m_fMinX ) + ( m_fMaxY - m_fMinY ) * ( m_fMaxY - m_fMinY ) );
+            SetSize( m_fMaxX - m_fMinX, m_fMaxY - m_fMinY );
 
             // 创建Big数据
             if( bNeedBigRectData )

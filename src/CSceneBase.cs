@@ -169,6 +169,8 @@ namespace OBBENOR
 
             m_isOpenWorld = bIsOpenWorld;
 
+            CDebugLineMgr.Instance().m_pScene = this;
+
             if (pszBmpFileName != "")
             {                
                 //普通2.5D场景
