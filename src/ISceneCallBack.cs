@@ -31,7 +31,7 @@ namespace OBBENOR
 		/// </summary>
 		bool CanBreakMove(CUnitBase pUnitBase, EMoveType eOldMoveType, uint dwOldMoveSubType, EMoveType eNewMoveType, uint dwNewMoveSubType, bool bNeedCheckColideRun = true);
 		/// <summary>
-		/// Takes the unit, the move type and subtype and an initial speed fV0, and returns the
+		/// Takes the unit, the move type and subtype and an initial speed fV0 (0 when left out), and returns the
 		/// speed to use.
 		/// </summary>
 		float GetSpeed(CUnitBase pUnitBase, EMoveType eMoveType, uint dwMoveSubType, float fV0 = 0f);
