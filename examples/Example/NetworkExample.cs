@@ -13,7 +13,7 @@ using System.Net;
 using System.Threading;
 using OBBENOR;
 
-namespace Example
+namespace OBBENOR.Example
 {
 	public class CChatText : CData
 	{
