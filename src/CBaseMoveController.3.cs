@@ -186,7 +186,7 @@ namespace OBBENOR
         }
 
         m_oFreeFallData.m_dwStartLocalTimeStamp = m_pSceneBase.SceneCallBack.GetCurTimeStamp();
-        m_oFreeFallData.m_fAirHeight = m_fAirHeight;
+        m_oFreeFallData.m_fAirHeight = fAirHeight;
         m_oFreeFallData.m_fInitSpeed = fInitSpeed;
         m_oFreeFallData.m_fGravity = fGravity;
         m_oFreeFallData.m_dwStiffDuration = dwStiffDuration;
