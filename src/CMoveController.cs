@@ -1670,6 +1670,8 @@ namespace OBBENOR
                     BaseMoveController.OnAIChargeStop.Invoke(m_pUnitBase);
                 if(m_eLastMoveType == EMoveType.SkillCharge && MoveType != EMoveType.ColideRun)
                     m_dwSkillChargeStopTimeStamp = 0;
+                if(m_eLastMoveType == EMoveType.SkillSteer && MoveType != EMoveType.ColideRun)
+                    m_dwSkillSteerStopTimeStamp = 0;
                 m_eLastMoveType = MoveType;
             }
             if(BaseMoveController.AirHeight > 1000000000)

@@ -584,7 +584,6 @@ namespace OBBENOR
             if (dwFrameBeginTime >= FrameBeginTime)
             {   
                 pausedDuration = dwFrameBeginTime - FrameBeginTime;
-                FrameBeginTime = dwFrameBeginTime;
             }
             paused = false;
         }
@@ -2179,6 +2178,15 @@ namespace OBBENOR
 
         public bool GetMaxLineMove(int nSampleNpcType, CFloatVector2 roPosFrom, float fAirHeight, float fDirection, float fDistance, out CFloatVector2 roPosTo, float fMinCheckDistance, CDynamicBlockProxy pDynamicBlockProxy)
         {
+            // a unit that ignores dynamic blocks has no proxy: only the static blocks stop it
+            if (pDynamicBlockProxy == null)
+            {
+                CFloatVector2 oOffset = new CFloatVector2(_GetSceneXOffset() / 10 * 100L, _GetSceneYOffset() / 10 * 100L);
+                bool bRet = m_pBlockInfo.GetMaxLineMove(roPosFrom - oOffset, fAirHeight, fDirection, fDistance, out roPosTo, fMinCheckDistance, null);
+                roPosTo += oOffset;
+                return bRet;
+            }
+
             return pDynamicBlockProxy.GetMaxLineMove(nSampleNpcType, roPosFrom, fAirHeight, fDirection, fDistance, out roPosTo, fMinCheckDistance);
         }
 

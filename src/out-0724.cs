@@ -31,7 +31,7 @@ namespace OBBENOR
                 return;
             }
             URectIndex curPos = pCurNode.m_oBlockIndex;
-            URectIndex CurRect = bBigBlock ? poDynamicBlockInfo.Get3DBigRectIndex(curPos):poDynamicBlockInfo.Get3DRectIndex(curPos);
+            URectIndex CurRect = poDynamicBlockInfo == null ? curPos : bBigBlock ? poDynamicBlockInfo.Get3DBigRectIndex(curPos):poDynamicBlockInfo.Get3DRectIndex(curPos);
             ushort wRectNum = 0;
             aoRectIndexAround[0] = new CAroundRectInfo(CurRect.m_dwX, (ushort)(CurRect.m_dwY - 1), EPathDirection.EPD_UP);
             aoRectIndexAround[1] = new CAroundRectInfo((ushort)(CurRect.m_dwX - 1), CurRect.m_dwY, EPathDirection.EPD_LEFT);
@@ -46,7 +46,7 @@ namespace OBBENOR
 
             for (ushort i = 0; i < wRectNum; i++)
             {
-                URectIndex NewRect = bBigBlock ? poDynamicBlockInfo.Get3DBigRectIndex(aoRectIndexAround[i].m_oRectIndex) : poDynamicBlockInfo.Get3DRectIndex(aoRectIndexAround[i].m_oRectIndex);
+                URectIndex NewRect = poDynamicBlockInfo == null ? aoRectIndexAround[i].m_oRectIndex : bBigBlock ? poDynamicBlockInfo.Get3DBigRectIndex(aoRectIndexAround[i].m_oRectIndex) : poDynamicBlockInfo.Get3DRectIndex(aoRectIndexAround[i].m_oRectIndex);
                 if (pBlockInfo.IsLegealRectIndex(NewRect))
                 {
                     CSearchNode pSearchNode = this._GetSearchNode(NewRect);
