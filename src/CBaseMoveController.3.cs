@@ -534,7 +534,7 @@ namespace OBBENOR
 			}
 
 			m_pSceneBase.ServerTime2LocalTime(nServerTimeStamp);
-			m_pSceneBase.SceneCallBack.GetCurTimeStamp();
+			uint dwLocalTimeStamp = m_pSceneBase.SceneCallBack.GetCurTimeStamp();
 
 
 			m_eMoveMode = EBaseMoveMode.MoveFollowUnit;
@@ -545,6 +545,14 @@ namespace OBBENOR
 			m_oMoveFollowUnitData.m_fSteer = fSteer;
 			m_oMoveFollowUnitData.m_fOffsetAngle = fMaxOffsetAngle;
 			m_oMoveFollowUnitData.m_bNofly = false;
+			m_oMoveFollowUnitData.m_pFollowUnitBase = pFollowUnitBase;
+			m_oMoveFollowUnitData.m_dwStartLocalTimeStamp = dwLocalTimeStamp;
+			m_oMoveFollowUnitData.m_dwStopLocalTimeStamp = dwDurationTime > uint.MaxValue - dwLocalTimeStamp ? uint.MaxValue : dwLocalTimeStamp + dwDurationTime;
+			if (oSrcPosData != null && m_oBodyPartPosData != null)
+			{
+				m_oBodyPartPosData.m_fFaceOffset = oSrcPosData.m_fFaceOffset;
+				m_oBodyPartPosData.m_fPhiOffset = oSrcPosData.m_fPhiOffset;
+			}
 
 			m_oMoveFollowUnitData.m_oLastTargetPos = oTargetDest;
 			m_oMoveFollowUnitData.m_fLastTargetHeight = fTargetHeight;

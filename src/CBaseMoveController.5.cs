@@ -385,6 +385,10 @@ namespace OBBENOR
             m_eMoveMode = EBaseMoveMode.Stop;
             m_eMoveType = EMoveType.Stop;
             m_dwMoveSubType = 0;
+            if (m_pUnitBase.MoveController.BaseMoveController != this)
+            {
+                return;     // a MultiTrack sub-controller: the unit's own controller reports the stop
+            }
 
             // 通知移动事件
             if (OnStopMove != null) {
@@ -537,9 +541,11 @@ namespace OBBENOR
                 return;
 
             this.m_oMultiBaseMoveData.m_bLoopUpdating = true;
+            bool bTracksEnd = true;
             for (int i = 0; i < this.m_oMultiBaseMoveData.m_dwBaseCount; i++)
             {
                 m_oMultiBaseMoveData.m_oBaseMoveControllers[i].Update();
+                bTracksEnd &= m_oMultiBaseMoveData.m_oBaseMoveControllers[i].IsStopMove();
             }
             this.m_oMultiBaseMoveData.m_bLoopUpdating = false;
 
@@ -576,6 +582,11 @@ namespace OBBENOR
 
             this.m_fFaceDirection = (float)BlockDefine.InterpolateAngle(this.m_oMultiBaseMoveData.m_oBaseMoveControllers[nIndex1].m_fFaceDirection,
                 this.m_oMultiBaseMoveData.m_oBaseMoveControllers[nIndex2].m_fFaceDirection, fGapUsed);
+
+            if (bTracksEnd)
+            {
+                _RealyStopFirstMove();
+            }
         }
         #endregion
     }

@@ -684,7 +684,6 @@ namespace OBBENOR
             
             if(!_BreakMoving(EMoveType.KillChargeFollowByConstTime, 0))
                 return false;
-            fKeepDistance *= 100;
             return m_pBaseMoveController.StartMoveFollowUnit(m_pUnitBase.SceneBase.SceneCallBack.GetCurTimeStamp(), dwTime, BaseMoveController.CurPos, pUnit,
                 fKeepDistance, false, 0, 0, EMoveType.KillChargeFollowByConstTime, 0, true, 0, 0, false, 0, null, true);
         }
@@ -706,7 +705,6 @@ namespace OBBENOR
                 return false;
             if(!_BreakMoving(EMoveType.KillChargeFollowByConstSpeed, 0))
                 return false;
-            fKeepDistance *= 100;
             return m_pBaseMoveController.StartMoveFollowUnit(m_pUnitBase.SceneBase.SceneCallBack.GetCurTimeStamp(), dwTime, BaseMoveController.CurPos, pUnit,
                 fKeepDistance, true, fSpeed, 0, EMoveType.KillChargeFollowByConstSpeed, 0, true, 0, 0, false, 0, null, true);
         }
