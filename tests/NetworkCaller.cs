@@ -40,14 +40,14 @@ namespace OBBENOR.Tests
 		public override IStringBuilder MarshalString(IStringBuilder sb) { return sb.Marshal(m_dwValue); }
 	}
 
-	// RPC the client calls (101 answered by the stand-in, 103 left unanswered) or serves (102).
+	// RPC the client calls (101 answered by the stand-in, 103 and 104 left unanswered) or serves (102).
 	public class CRpcTest : CRpc
 	{
-		public const uint CALL_ID = 101, SERVE_ID = 102, IGNORED_ID = 103;
+		public const uint CALL_ID = 101, SERVE_ID = 102, IGNORED_ID = 103, SLOW_ID = 104;
 		public CRpcTest(uint dwID) : base(dwID, new CTestValue(), new CTestValue()) { }
 		public override string GetName() { return "CRpcTest" + GetProtocolID(); }
 		public override CRpc Create() { return new CRpcTest(GetProtocolID()); }
-		public override uint GetTimeOut() { return GetProtocolID() == IGNORED_ID ? 200u : 5000u; }
+		public override uint GetTimeOut() { return GetProtocolID() == IGNORED_ID ? 200u : GetProtocolID() == SLOW_ID ? 3000u : 5000u; }
 		public override void OnTimeOut(INetworkCallBack pNetworkCallBack, uint dwTcpLinkID, CData roArg)
 		{
 			((CTestNetworkCallBack)pNetworkCallBack).m_oVecLog.Add("OnTimeOut " + ((CTestValue)roArg).m_dwValue);
@@ -82,20 +82,22 @@ namespace OBBENOR.Tests
 		public Func<string, object[], object[]> m_oLua = (strName, oArgs) => null;
 
 		public ulong m_qwSessionID;
+		public bool m_bReconnect;
+		public ushort m_wReconnectPort;
 
 		public void OnSessionConnect(uint dwTcpLinkID, UInt64 qwSessionID) { m_qwSessionID = qwSessionID; m_oVecLog.Add("OnSessionConnect " + dwTcpLinkID); }
-		public void OnSessionReConnect(uint dwTcpLinkID, IPAddress dwIP, ushort wPort) { }
+		public void OnSessionReConnect(uint dwTcpLinkID, IPAddress dwIP, ushort wPort) { m_oVecLog.Add("OnSessionReConnect " + dwTcpLinkID); }
 		public void OnSessionClose(uint dwTcpLinkID, UInt64 qwSessionID) { m_oVecLog.Add("OnSessionClose " + dwTcpLinkID + " " + qwSessionID); }
-		public void OnClose(uint dwTcpLinkID, UInt64 qwSessionID, out bool bNeedReConnect) { bNeedReConnect = false; }
-		public void OnConnect(uint dwTcpLinkID, UInt64 qwSessionID, uint dwPtcSeq) { }
-		public void OnRecvStream(uint dwTcpLinkID, byte[] strStream) { }
+		public void OnClose(uint dwTcpLinkID, UInt64 qwSessionID, out bool bNeedReConnect) { bNeedReConnect = m_bReconnect; m_oVecLog.Add("OnClose " + dwTcpLinkID + " " + qwSessionID); }
+		public void OnConnect(uint dwTcpLinkID, UInt64 qwSessionID, uint dwPtcSeq) { m_oVecLog.Add("OnConnect " + dwTcpLinkID + " " + qwSessionID); }
+		public void OnRecvStream(uint dwTcpLinkID, byte[] strStream) { m_oVecLog.Add("OnRecvStream " + dwTcpLinkID + " " + Convert.ToHexString(strStream)); }
 		public void OnProcessPtcReqRecvSeq(uint dwTcpLinkID) { }
 		public void OnProcessPtcAckRecvSeq(uint dwTcpLinkID, uint dwPtcSeq) { }
 		public uint GetPtcRecvSeq(uint dwTcpLinkID) { return 0; }
 		public void OnRecvPtc() { }
 		public bool CanRecvPtc(uint dwTcpLinkID, uint dwPtcSeq, out bool bHasRecv) { bHasRecv = false; return true; }
 		public object[] CallLuaFunction(string strFuncName, params object[] oArgs) { return m_oLua(strFuncName, oArgs); }
-		public bool SelectReconnectAddress(out IPAddress oIPAddress, out ushort wPort) { oIPAddress = null; wPort = 0; return false; }
+		public bool SelectReconnectAddress(out IPAddress oIPAddress, out ushort wPort) { oIPAddress = IPAddress.Loopback; wPort = m_wReconnectPort; return true; }
 	}
 
 	public class CTestProtocolCfgMgr : IProtocolCfgMgr
@@ -104,10 +106,11 @@ namespace OBBENOR.Tests
 		private SortedDictionary<uint, CRpc> m_oMapRpc = new SortedDictionary<uint, CRpc>
 		{
 			{ CRpcTest.CALL_ID, new CRpcTest(CRpcTest.CALL_ID) }, { CRpcTest.SERVE_ID, new CRpcTest(CRpcTest.SERVE_ID) }, { CRpcTest.IGNORED_ID, new CRpcTest(CRpcTest.IGNORED_ID) },
+			{ CRpcTest.SLOW_ID, new CRpcTest(CRpcTest.SLOW_ID) },
 		};
 		private Dictionary<string, List<Delegate>> m_oMapHandler = new Dictionary<string, List<Delegate>>();
 
-		public SortedSet<uint> GetSendProtocolInfo() { return new SortedSet<uint> { CPtcTest.ID, CRpcTest.CALL_ID, CRpcTest.IGNORED_ID }; }
+		public SortedSet<uint> GetSendProtocolInfo() { return new SortedSet<uint> { CPtcTest.ID, CRpcTest.CALL_ID, CRpcTest.IGNORED_ID, CRpcTest.SLOW_ID }; }
 		public SortedSet<uint> GetRecvProtocolInfo() { return new SortedSet<uint> { CPtcTest.ID, CRpcTest.SERVE_ID }; }
 		public SortedDictionary<uint, CProtocol> GetAllProtocolTemplate() { return m_oMapProtocol; }
 		public SortedDictionary<uint, CRpc> GetAllRpcTemplate() { return m_oMapRpc; }
@@ -157,6 +160,7 @@ namespace OBBENOR.Tests
 	public class CTestClient : IDisposable
 	{
 		public INetServerProcessor m_pProcessor = NetServer.CreateNetServerProcessor();
+		public CNetServerProcessor Net { get { return (CNetServerProcessor)m_pProcessor; } }
 		public CTestNetworkCallBack m_oCallBack = new CTestNetworkCallBack();
 		public Dispatcher m_oDispatcher = new Dispatcher(16);
 		public CTimerMgr m_oTimerMgr = new CTimerMgr();
@@ -182,21 +186,26 @@ namespace OBBENOR.Tests
 		// Ticks until the log holds strLine, or fails after a deadline.
 		public void WaitFor(string strLine)
 		{
+			WaitUntil(() => m_oCallBack.m_oVecLog.Contains(strLine), "\"" + strLine + "\"");
+		}
+
+		public void WaitUntil(Func<bool> oDone, string strWhat)
+		{
 			Stopwatch oWatch = Stopwatch.StartNew();
-			while (!m_oCallBack.m_oVecLog.Contains(strLine))
+			while (!oDone())
 			{
 				if (oWatch.ElapsedMilliseconds > 5000)
 				{
-					throw new TimeoutException("waiting for \"" + strLine + "\"; log: " + string.Join(" | ", m_oCallBack.m_oVecLog));
+					throw new TimeoutException("waiting for " + strWhat + "; log: " + string.Join(" | ", m_oCallBack.m_oVecLog));
 				}
 				Tick();
 				Thread.Sleep(1);
 			}
 		}
 
-		public uint Connect(int nPort)
+		public uint Connect(int nPort, bool bCompress = false, COctets oEncryptKey = null)
 		{
-			uint dwLinkID = m_pProcessor.SessionConnect(0, IPAddress.Loopback, (ushort)nPort, 3000);
+			uint dwLinkID = m_pProcessor.SessionConnect(0, IPAddress.Loopback, (ushort)nPort, 3000, bCompress, oEncryptKey != null, oEncryptKey);
 			WaitFor("OnSessionConnect " + dwLinkID);
 			return dwLinkID;
 		}

@@ -8,6 +8,7 @@ using Xunit;
 namespace OBBENOR.Tests
 {
     // Jobs N1-N5 against the stand-in game server on loopback, driven as a game's loop drives them.
+    [Collection("Network")]
     public class NetworkTests
     {
         private const uint LUA_PTC_ID = 300, LUA_RPC_ID = 301;

@@ -1,13 +1,18 @@
 /*
- * Stand-in for the game's server (the real one is not part of this project): a small TCP peer that
- * lets the library's client run on loopback, for the tests and the example. It speaks the library's
- * framing (CProtocolFormatProcessor), read here from the bytes: u32 ID (0x80000000: a u64 session
- * ID follows the head, 0x20000000: a u32 sequence follows), u32 length of the rest, then the body;
- * all little-endian. It answers SendSessionID with NewSessionSuccess and a fresh session ID
+ * Stand-in for the game's server (the real one is not part of this project): a small TCP and UDP
+ * peer that lets the library's client run on loopback, for the tests and the example. It speaks the
+ * library's framing (CProtocolFormatProcessor), read here from the bytes: u32 ID (0x80000000: a u64
+ * session ID follows the head, 0x20000000: a u32 sequence follows), u32 length of the rest, then the
+ * body; all little-endian. It answers SendSessionID with NewSessionSuccess and a fresh session ID
  * (ReconnectSessionSuccess for a session it knows), keep-alive 1 with 8, closes the link on
  * CloseSession, sends every other game protocol back unchanged, answers an RPC call (a u32 tag
  * with the caller bit leads the body) with the argument as the result, except for the RPC IDs in
- * IgnoreRpcID, and can call an RPC of the client (CallRpc; the reply lands in Replies).
+ * IgnoreRpcID, and can call an RPC of the client (CallRpc; the reply lands in Replies) or send it a
+ * protocol (Send). Modes the client agrees out of band, for links accepted after they are set:
+ * Compress (LZ4 on each frame's body), EncryptKey (RC4 on the byte stream, one state each way),
+ * StreamEcho (raw stream links: every byte goes back as it came). Silent reads and answers nothing;
+ * DropLinks closes every link and keeps the sessions. UDP links (what CPollUdpLinker expects of its
+ * peer) are taken on UdpPort; see UdpClient.cs.
  */
 using System;
 using System.Buffers.Binary;
@@ -16,6 +21,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using LZ4;
 
 namespace GameServer
 {
@@ -38,16 +44,29 @@ namespace GameServer
 		public HashSet<uint> IgnoreRpcID = new HashSet<uint>();
 		// Results of the RPCs this server called, keyed by the handle CallRpc returned.
 		public ConcurrentDictionary<uint, byte[]> Replies = new ConcurrentDictionary<uint, byte[]>();
+		// Modes agreed with the client out of band (see the head of the file).
+		public bool Compress;
+		public byte[] EncryptKey;
+		public bool StreamEcho;
+		public volatile bool Silent;
 
 		private TcpListener m_oListener;
+		private Socket m_oUdpSocket;
 		private Thread m_oAcceptThread;
+		private Thread m_oUdpAcceptThread;
+		private volatile bool m_bDisposed;
 		private List<CClient> m_oVecClient = new List<CClient>();
+		// UDP links by the requester's address and its own link ID, so a repeated request gets the same link.
+		private Dictionary<string, CUdpClient> m_oMapUdpClient = new Dictionary<string, CUdpClient>();
+		private uint m_dwLastUdpLinkID;
+		private ConcurrentDictionary<uint, int> m_oMapRecvCount = new ConcurrentDictionary<uint, int>();
 		private Dictionary<ulong, uint> m_oMapSessionRecvSeq = new Dictionary<ulong, uint>();
 		private ulong m_qwLastSessionID;
 		private uint m_dwLastRpcHandle;
 		private object m_oLock = new object();
 
 		public int Port { get; private set; }
+		public int UdpPort { get; private set; }
 
 		public CGameServer(int nPort, IEnumerable<uint> oRpcID = null)
 		{
@@ -61,6 +80,42 @@ namespace GameServer
 			Port = ((IPEndPoint)m_oListener.LocalEndpoint).Port;
 			m_oAcceptThread = new Thread(_AcceptLoop) { IsBackground = true, Name = "GameServer accept" };
 			m_oAcceptThread.Start();
+			m_oUdpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+			m_oUdpSocket.Bind(new IPEndPoint(IPAddress.Loopback, nPort));
+			UdpPort = ((IPEndPoint)m_oUdpSocket.LocalEndPoint).Port;
+			m_oUdpAcceptThread = new Thread(_UdpAcceptLoop) { IsBackground = true, Name = "GameServer UDP accept" };
+			m_oUdpAcceptThread.Start();
+		}
+
+		/// <summary>
+		/// Sends protocol dwID with the given body to every connected client.
+		/// </summary>
+		public void Send(uint dwID, byte[] pBody)
+		{
+			foreach (CClient oClient in _Clients())
+			{
+				oClient.Send(dwID, pBody);
+			}
+		}
+
+		/// <summary>
+		/// Closes every link as a failing network would; the sessions stay known for a reconnect.
+		/// </summary>
+		public void DropLinks()
+		{
+			foreach (CClient oClient in _Clients())
+			{
+				oClient.Close();
+			}
+		}
+
+		/// <summary>
+		/// How many frames with protocol ID dwID have come in, from all clients.
+		/// </summary>
+		public int RecvCount(uint dwID)
+		{
+			int nCount;
+			return m_oMapRecvCount.TryGetValue(dwID, out nCount) ? nCount : 0;
 		}
 
 		/// <summary>
@@ -91,8 +146,11 @@ namespace GameServer
 
 		public void Dispose()
 		{
+			m_bDisposed = true;
 			m_oListener.Stop();
 			m_oAcceptThread.Join();
+			m_oUdpSocket.Close();
+			m_oUdpAcceptThread.Join();
 			foreach (CClient oClient in _Clients())
 			{
 				oClient.Close();
@@ -121,12 +179,53 @@ namespace GameServer
 				{
 					return;
 				}
-				CClient oClient = new CClient(this, oSocket);
+				CClient oClient = new CTcpClient(this, oSocket);
 				lock (m_oLock)
 				{
 					m_oVecClient.Add(oClient);
 				}
 				oClient.m_oThread.Start();
+			}
+		}
+
+		// Answers a UDP connect request (u64 request flag, u32 the client's link ID) with the
+		// 14-byte connect answer from this socket: u64 connect flag, u32 link ID, u16 the link's port.
+		private void _UdpAcceptLoop()
+		{
+			byte[] pBuf = new byte[CUdpClient.MAX_PACKET_SIZE];
+			while (!m_bDisposed)
+			{
+				EndPoint oFrom = new IPEndPoint(IPAddress.Any, 0);
+				int nLen;
+				try
+				{
+					nLen = m_oUdpSocket.ReceiveFrom(pBuf, ref oFrom);
+				}
+				catch (Exception)
+				{
+					continue;
+				}
+				if (nLen != 12 || BinaryPrimitives.ReadUInt64LittleEndian(pBuf) != CUdpClient.UDP_CONNECT_REQ)
+				{
+					continue;
+				}
+				string strKey = oFrom + "/" + BinaryPrimitives.ReadUInt32LittleEndian(pBuf.AsSpan(8));
+				CUdpClient oClient;
+				lock (m_oLock)
+				{
+					if (!m_oMapUdpClient.TryGetValue(strKey, out oClient))
+					{
+						oClient = new CUdpClient(this, ++m_dwLastUdpLinkID);
+						m_oMapUdpClient[strKey] = oClient;
+						m_oVecClient.Add(oClient);
+						oClient.m_oThread.Start();
+					}
+				}
+				byte[] pRes = new byte[14];
+				BinaryPrimitives.WriteUInt64LittleEndian(pRes, CUdpClient.UDP_CONNECT);
+				BinaryPrimitives.WriteUInt32LittleEndian(pRes.AsSpan(8), oClient.m_dwLinkID);
+				BinaryPrimitives.WriteUInt16LittleEndian(pRes.AsSpan(12), (ushort)oClient.Port);
+				m_oUdpSocket.SendTo(pRes, oFrom);
 			}
 		}
 
@@ -149,6 +248,11 @@ namespace GameServer
 				}
 			}
 			ReadOnlySpan<byte> oBody = pFrame.AsSpan(nBody);
+			m_oMapRecvCount.AddOrUpdate(dwID, 1, (dwKey, nCount) => nCount + 1);
+			if (Silent)
+			{
+				return;
+			}
 
 			if (dwID == PTC_KEEP_LIVE)
 			{
@@ -204,7 +308,7 @@ namespace GameServer
 			}
 			else
 			{
-				oClient.SendRaw(pFrame);
+				oClient.SendFrame(pFrame);
 			}
 		}
 
@@ -217,20 +321,36 @@ namespace GameServer
 		}
 	}
 
-	internal class CClient
+	// One link of a client: frames in and out, with the link's compression and encryption modes.
+	internal abstract class CClient
 	{
 		public Thread m_oThread;
 		public ulong m_qwSessionID;
-		private Socket m_oSocket;
-		private CGameServer m_pServer;
+		protected CGameServer m_pServer;
+		private bool m_bCompress;
+		private bool m_bStreamEcho;
+		private CArcFour m_oEncryptor;
+		private CArcFour m_oDecryptor;
+		private byte[] m_pRecv = new byte[0x10000];
+		private int m_nRecv;
+		private object m_oSendLock = new object();
 
-		public CClient(CGameServer pServer, Socket oSocket)
+		protected CClient(CGameServer pServer)
 		{
 			m_pServer = pServer;
-			m_oSocket = oSocket;
-			m_oSocket.NoDelay = true;
-			m_oThread = new Thread(_RecvLoop) { IsBackground = true, Name = "GameServer client" };
+			m_bCompress = pServer.Compress;
+			m_bStreamEcho = pServer.StreamEcho;
+			if (pServer.EncryptKey != null)
+			{
+				m_oEncryptor = new CArcFour(pServer.EncryptKey);
+				m_oDecryptor = new CArcFour(pServer.EncryptKey);
+			}
 		}
+
+		public abstract void Close();
+
+		// Writes bytes to the link in order; called under the send lock.
+		protected abstract void _Write(byte[] pData);
 
 		public void Send(uint dwID, byte[] pBody)
 		{
@@ -238,17 +358,114 @@ namespace GameServer
 			BinaryPrimitives.WriteUInt32LittleEndian(pFrame, dwID);
 			BinaryPrimitives.WriteUInt32LittleEndian(pFrame.AsSpan(4), (uint)pBody.Length);
 			pBody.CopyTo(pFrame, 8);
-			SendRaw(pFrame);
+			SendFrame(pFrame);
 		}
 
-		public void SendRaw(byte[] pFrame)
+		// Sends one plain frame: its body LZ4-compressed when the link compresses, then the whole
+		// frame through RC4 when it encrypts.
+		public void SendFrame(byte[] pFrame)
+		{
+			if (m_bCompress && pFrame.Length > 8)
+			{
+				byte[] pBody = LZ4Codec.Encode(pFrame, 8, pFrame.Length - 8);
+				byte[] pOut = new byte[8 + pBody.Length];
+				Array.Copy(pFrame, pOut, 4);
+				BinaryPrimitives.WriteUInt32LittleEndian(pOut.AsSpan(4), (uint)pBody.Length);
+				pBody.CopyTo(pOut, 8);
+				pFrame = pOut;
+			}
+			lock (m_oSendLock)
+			{
+				if (m_oEncryptor != null)
+				{
+					pFrame = (byte[])pFrame.Clone();
+					m_oEncryptor.Update(pFrame, 0, pFrame.Length);
+				}
+				_Write(pFrame);
+			}
+		}
+
+		// Bytes as they come from the link: echoed on a raw stream link; else decrypted, cut into
+		// frames, each body uncompressed, and handed to the server.
+		protected void _OnBytes(byte[] pData, int nOffset, int nLen)
+		{
+			if (m_bStreamEcho)
+			{
+				lock (m_oSendLock)
+				{
+					_Write(pData.AsSpan(nOffset, nLen).ToArray());
+				}
+				return;
+			}
+			if (m_oDecryptor != null)
+			{
+				m_oDecryptor.Update(pData, nOffset, nLen);
+			}
+			if (m_nRecv + nLen > m_pRecv.Length)
+			{
+				Array.Resize(ref m_pRecv, 2 * (m_nRecv + nLen));
+			}
+			Array.Copy(pData, nOffset, m_pRecv, m_nRecv, nLen);
+			m_nRecv += nLen;
+			int nPos = 0;
+			while (m_nRecv - nPos >= 8)
+			{
+				uint dwRawID = BinaryPrimitives.ReadUInt32LittleEndian(m_pRecv.AsSpan(nPos));
+				int nBody = (int)BinaryPrimitives.ReadUInt32LittleEndian(m_pRecv.AsSpan(nPos + 4));
+				if (m_nRecv - nPos - 8 < nBody)
+				{
+					break;
+				}
+				byte[] pBody = m_pRecv.AsSpan(nPos + 8, nBody).ToArray();
+				nPos += 8 + nBody;
+				if (m_bCompress && pBody.Length > 0)
+				{
+					pBody = _UnCompress(pBody);
+				}
+				byte[] pFrame = new byte[8 + pBody.Length];
+				BinaryPrimitives.WriteUInt32LittleEndian(pFrame, dwRawID);
+				BinaryPrimitives.WriteUInt32LittleEndian(pFrame.AsSpan(4), (uint)pBody.Length);
+				pBody.CopyTo(pFrame, 8);
+				m_pServer.OnFrame(this, dwRawID, pFrame);
+			}
+			Array.Copy(m_pRecv, nPos, m_pRecv, 0, m_nRecv - nPos);
+			m_nRecv -= nPos;
+		}
+
+		// LZ4 block of unknown plain size: tries ever larger buffers.
+		private static byte[] _UnCompress(byte[] pBody)
+		{
+			for (int nOut = 4 * pBody.Length + 64; ; nOut *= 2)
+			{
+				byte[] pOut = new byte[nOut];
+				try
+				{
+					Array.Resize(ref pOut, LZ4Codec.Decode(pBody, 0, pBody.Length, pOut, 0, nOut, false));
+					return pOut;
+				}
+				catch (ArgumentException) when (nOut < 0x1000000)
+				{
+				}
+			}
+		}
+	}
+
+	internal class CTcpClient : CClient
+	{
+		private Socket m_oSocket;
+
+		public CTcpClient(CGameServer pServer, Socket oSocket) : base(pServer)
+		{
+			m_oSocket = oSocket;
+			m_oSocket.NoDelay = true;
+			m_oThread = new Thread(_RecvLoop) { IsBackground = true, Name = "GameServer client" };
+		}
+
+		protected override void _Write(byte[] pData)
 		{
 			try
 			{
-				lock (this)
-				{
-					m_oSocket.Send(pFrame);
-				}
+				m_oSocket.Send(pData);
 			}
 			catch (Exception)
 			{
@@ -256,7 +473,7 @@ namespace GameServer
 			}
 		}
 
-		public void Close()
+		public override void Close()
 		{
 			try
 			{
@@ -272,18 +489,11 @@ namespace GameServer
 		{
 			try
 			{
-				byte[] pHead = new byte[8];
-				while (_ReadFull(pHead, 0, 8))
+				byte[] pBuf = new byte[0x10000];
+				int nRead;
+				while ((nRead = m_oSocket.Receive(pBuf)) > 0)
 				{
-					uint dwRawID = BinaryPrimitives.ReadUInt32LittleEndian(pHead);
-					uint dwLen = BinaryPrimitives.ReadUInt32LittleEndian(pHead.AsSpan(4));
-					byte[] pFrame = new byte[8 + dwLen];
-					pHead.CopyTo(pFrame, 0);
-					if (!_ReadFull(pFrame, 8, (int)dwLen))
-					{
-						break;
-					}
-					m_pServer.OnFrame(this, dwRawID, pFrame);
+					_OnBytes(pBuf, 0, nRead);
 				}
 			}
 			catch (Exception)
@@ -292,20 +502,37 @@ namespace GameServer
 			Close();
 			m_pServer.OnClientClosed(this);
 		}
+	}
 
-		private bool _ReadFull(byte[] pBuf, int nOffset, int nLen)
+	// RC4, as the client's ARCFourSecurity runs it: one keyed state per direction.
+	internal class CArcFour
+	{
+		private byte[] m_pPerm = new byte[256];
+		private int m_nI;
+		private int m_nJ;
+
+		public CArcFour(byte[] pKey)
 		{
-			while (nLen > 0)
+			for (int i = 0; i < 256; i++)
 			{
-				int nRead = m_oSocket.Receive(pBuf, nOffset, nLen, SocketFlags.None);
-				if (nRead <= 0)
-				{
-					return false;
-				}
-				nOffset += nRead;
-				nLen -= nRead;
+				m_pPerm[i] = (byte)i;
 			}
-			return true;
+			for (int i = 0, j = 0; i < 256; i++)
+			{
+				j = (j + m_pPerm[i] + pKey[i % pKey.Length]) & 0xFF;
+				(m_pPerm[i], m_pPerm[j]) = (m_pPerm[j], m_pPerm[i]);
+			}
+		}
+
+		public void Update(byte[] pData, int nOffset, int nLen)
+		{
+			for (int n = nOffset; n < nOffset + nLen; n++)
+			{
+				m_nI = (m_nI + 1) & 0xFF;
+				m_nJ = (m_nJ + m_pPerm[m_nI]) & 0xFF;
+				(m_pPerm[m_nI], m_pPerm[m_nJ]) = (m_pPerm[m_nJ], m_pPerm[m_nI]);
+				pData[n] ^= m_pPerm[(m_pPerm[m_nI] + m_pPerm[m_nJ]) & 0xFF];
+			}
 		}
 	}
 }

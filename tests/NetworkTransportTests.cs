@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Text;
+using GameServer;
+using Xunit;
+
+namespace OBBENOR.Tests
+{
+    // Jobs N6-N12 against the stand-in game server on loopback. CTcpProcessor's transport modes are
+    // static, so the network test classes share one collection and never run at the same time.
+    [Collection("Network")]
+    public class NetworkTransportTests
+    {
+        private static CGameServer _Server()
+        {
+            CGameServer oServer = new CGameServer(0, new uint[] { CRpcTest.CALL_ID, CRpcTest.SLOW_ID });
+            oServer.IgnoreRpcID.Add(CRpcTest.SLOW_ID);
+            return oServer;
+        }
+
+        // A protocol and an RPC go out on the link and come back.
+        private static void _RoundTrip(CTestClient oClient, uint dwLinkID)
+        {
+            Assert.True(oClient.m_pProcessor.Send(dwLinkID, new CPtcTest(7), 0, true));
+            Assert.NotEqual(0u, oClient.m_pProcessor.CallRpc(dwLinkID, CRpcTest.CALL_ID, new CTestValue(5), 0, 0, true));
+            oClient.WaitFor("Process 7");
+            oClient.WaitFor("OnReply 5 5");
+        }
+
+        [Fact]
+        public void N6_KeepLiveIsSentAndAnsweredAndASilentPeerIsClosed()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                oClient.Net.SetKeepLiveTime(300);
+                oClient.Net.SetSendKeepLiveTime(100);
+                oClient.Net.SetCheckLinkTime(100);
+                uint dwLinkID = oClient.Connect(oServer.Port);
+                oServer.Send(CGameServer.PTC_KEEP_LIVE, new byte[0]);
+                oClient.WaitUntil(() => oServer.RecvCount(CGameServer.PTC_KEEP_LIVE) >= 8 && oServer.RecvCount(CGameServer.PTC_KEEP_LIVE_ACK) == 1, "keep-alives");
+                Assert.DoesNotContain(oClient.m_oCallBack.m_oVecLog, s => s.StartsWith("OnClose"));
+
+                oServer.Silent = true;
+                oClient.WaitFor("OnClose " + dwLinkID + " " + oClient.m_oCallBack.m_qwSessionID);
+            }
+        }
+
+        [Fact]
+        public void N8_ProtocolAndRpcRoundTripWithCompression()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                oServer.Compress = true;
+                _RoundTrip(oClient, oClient.Connect(oServer.Port, true));
+            }
+        }
+
+        [Fact]
+        public void N9_ProtocolAndRpcRoundTripWithEncryption()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                oServer.EncryptKey = Encoding.UTF8.GetBytes("test key");
+                COctets oKey = new COctets();
+                oKey.PushBack(oServer.EncryptKey);
+                _RoundTrip(oClient, oClient.Connect(oServer.Port, false, oKey));
+            }
+        }
+
+        [Fact]
+        public void N10_SessionProtocolAndRpcOverUdp()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                CTcpProcessor.m_bUseTcpMode = false;
+                try
+                {
+                    uint dwLinkID = oClient.Connect(oServer.UdpPort);
+                    _RoundTrip(oClient, dwLinkID);
+                    Assert.True(oClient.m_pProcessor.SessionCloseByTcpLinkID(dwLinkID));
+                    oClient.WaitFor("OnSessionClose " + dwLinkID + " " + oClient.m_oCallBack.m_qwSessionID);
+                }
+                finally
+                {
+                    CTcpProcessor.m_bUseTcpMode = true;
+                }
+            }
+        }
+
+        [Fact]
+        public void N11_AsyncTcpRoundTripAndLocalCloseIsReported()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                CTcpProcessor.m_bUsePollMode = false;
+                try
+                {
+                    uint dwLinkID = oClient.Connect(oServer.Port);
+                    _RoundTrip(oClient, dwLinkID);
+                    Assert.True(oClient.m_pProcessor.Close(dwLinkID));
+                    oClient.WaitFor("OnClose " + dwLinkID + " " + oClient.m_oCallBack.m_qwSessionID);
+                }
+                finally
+                {
+                    CTcpProcessor.m_bUsePollMode = true;
+                }
+            }
+        }
+
+        [Fact]
+        public void N12_RawStreamLinkSendsStringAndBytesAndReceivesTheEcho()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                oServer.StreamEcho = true;
+                uint dwLinkID = oClient.Net.Connect(true, IPAddress.Loopback, (ushort)oServer.Port, 3000);
+                oClient.WaitFor("OnConnect " + dwLinkID + " 0");
+                Assert.True(oClient.Net.Send(dwLinkID, "hello"));
+                Assert.True(oClient.Net.Send(dwLinkID, new byte[] { 1, 2, 255 }));
+                oClient.WaitFor("OnRecvStream " + dwLinkID + " 68656C6C6F");
+                oClient.WaitFor("OnRecvStream " + dwLinkID + " 0102FF");
+            }
+        }
+    }
+}
