@@ -158,6 +158,10 @@ namespace OBBENOR
             }
             if (m_oTcpLinkID2PeerLinkMgr != null)
             {
+                foreach (CPeerLink oPeerLink in m_oTcpLinkID2PeerLinkMgr.Values)
+                {
+                    oPeerLink.Destructor();
+                }
                 m_oTcpLinkID2PeerLinkMgr.Clear();
             }
             if (m_oRpcTimerCacheObjMgr != null)
@@ -557,6 +561,10 @@ namespace OBBENOR
             {
                 oPeerLink.GetProtocolProcessor().RpcTimerMgr = oRpcTimerMgr;
                 oPeerLink.GetProtocolProcessor().CurMaxRpcTimerID = dwCurMaxRpcTimerID;
+                foreach (CRpcTimer oRpcTimer in oRpcTimerMgr.Values)
+                {
+                    oRpcTimer.ProtocolProcessor = oPeerLink.GetProtocolProcessor();
+                }
             }
 
             NetworkCallBack.OnSessionReConnect(dwTcpLinkID, oConnectReqInfo.m_dwIP, oConnectReqInfo.m_wPort);

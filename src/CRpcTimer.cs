@@ -68,6 +68,11 @@ namespace OBBENOR
             return m_pArg;
         }
 
+        public CProtocolProcessor ProtocolProcessor
+        {
+            set { m_pProtocolProcessor = value; }
+        }
+
         public COctetsStream OctetsStreamArg
         {
             get { return m_oOctetsStreamArg; }

@@ -94,6 +94,8 @@ namespace OBBENOR
             m_pKeepLiveTimer = null;
             m_pNetServerProcessor.GetTimerMgr().KillTimer(m_pSendKeepLiveTimer);
             m_pSendKeepLiveTimer = null;
+            m_pNetServerProcessor.GetTimerMgr().KillTimer(m_pCheckLinkTimer);
+            m_pCheckLinkTimer = null;
             m_pProtocolProcessor.UnInit();
         }
 

@@ -48,6 +48,34 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
+        public void N7_DroppedSessionReconnectsAndAPendingRpcEndsOnceOnTheNewLink()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                List<string> oVecLog = oClient.m_oCallBack.m_oVecLog;
+                oClient.m_oCallBack.m_bReconnect = true;
+                oClient.m_oCallBack.m_wReconnectPort = (ushort)oServer.Port;
+                uint dwLinkID = oClient.Connect(oServer.Port);
+                ulong qwSessionID = oClient.m_oCallBack.m_qwSessionID;
+                Assert.NotEqual(0u, oClient.m_pProcessor.CallRpc(dwLinkID, CRpcTest.SLOW_ID, new CTestValue(8), 0, 0, true));
+
+                oServer.DropLinks();
+                oClient.WaitFor("OnClose " + dwLinkID + " " + qwSessionID);
+                oClient.WaitUntil(() => oVecLog.Exists(s => s.StartsWith("OnConnect ") && s.EndsWith(" " + qwSessionID)), "OnConnect of the session");
+                uint dwNewLinkID = oClient.Net.GetTcpLinkIDBySessionID(qwSessionID);
+                Assert.Contains("OnSessionReConnect " + dwNewLinkID, oVecLog);
+                Assert.NotEqual(dwLinkID, dwNewLinkID);
+                Assert.NotEqual(0u, oClient.m_pProcessor.CallRpc(dwNewLinkID, CRpcTest.CALL_ID, new CTestValue(9), 0, 0, true));
+                oClient.WaitFor("OnReply 9 9");
+
+                oClient.WaitFor("OnTimeOut 8");
+                Assert.Single(oVecLog, "OnTimeOut 8");
+                Assert.Empty(oClient.Net.GetPeerLink(dwNewLinkID).GetProtocolProcessor().RpcTimerMgr);
+            }
+        }
+
+        [Fact]
         public void N8_ProtocolAndRpcRoundTripWithCompression()
         {
             using (CGameServer oServer = _Server())
@@ -126,6 +154,26 @@ namespace OBBENOR.Tests
                 Assert.True(oClient.Net.Send(dwLinkID, new byte[] { 1, 2, 255 }));
                 oClient.WaitFor("OnRecvStream " + dwLinkID + " 68656C6C6F");
                 oClient.WaitFor("OnRecvStream " + dwLinkID + " 0102FF");
+            }
+        }
+
+        // CPeerLink slip: the check-link timer outlived its link, and UnInit left every link's
+        // timers running, so the next timer update dereferenced the processor UnInit had cleared.
+        [Fact]
+        public void NoLinkTimerFiresAfterUnInit()
+        {
+            using (CGameServer oServer = _Server())
+            {
+                CTestClient oClient = new CTestClient();
+                oClient.Net.SetKeepLiveTime(300);
+                uint dwClosedLinkID = oClient.Connect(oServer.Port);
+                Assert.True(oClient.m_pProcessor.SessionCloseByTcpLinkID(dwClosedLinkID));
+                oClient.WaitFor("OnSessionClose " + dwClosedLinkID + " " + oClient.m_oCallBack.m_qwSessionID);
+                oClient.Connect(oServer.Port);
+                Assert.NotEqual(0u, oClient.m_pProcessor.CallRpc(oClient.Net.GetTcpLinkIDBySessionID(oClient.m_oCallBack.m_qwSessionID), CRpcTest.SLOW_ID, new CTestValue(1), 0, 0, true));
+                oClient.Dispose();
+                oClient.m_oTimerMgr.Update((ulong)Environment.TickCount64 + 5000);
+                Assert.DoesNotContain("OnTimeOut 1", oClient.m_oCallBack.m_oVecLog);
             }
         }
     }
