@@ -4,7 +4,8 @@
  * case-insensitively and calls CGMFunc.Execute. That method resets the parameter cursor, lets the
  * subclass's _ParseParam pull values in order through the PARSE_PARAM overloads, and calls
  * _Execute only if every pull succeeded. Subclasses declare their parameters in _DefineParam,
- * which the base constructor calls, and each declaration extends a readable command format string.
+ * which the base constructor calls, and each declaration extends a readable command format string,
+ * which a failed parse returns as the message.
  */
 using System;
 using System.Collections.Generic;
@@ -27,9 +28,10 @@ namespace OBBENOR
             // a command object is reused.
             m_dwCurParamPos = 0;
             m_oVecParam = oVecParam;
-            // A parse failure returns false with an empty return message and skips _Execute.
+            // A parse failure returns false with the command format as the message and skips _Execute.
             if (false == _ParseParam())
             {
+                strReturnMessage = m_strCommandFormat;
                 return false;
             }
             else
@@ -262,8 +264,7 @@ namespace OBBENOR
             StringUtility.ParseParam(strParam, out vecParam);
             // 找此指令
             CGMFunc pGMFunc = _GetGMFunc(strCommand);
-            // An unknown command returns false with an empty return message, the same result as a
-            // failed parse.
+            // An unknown command returns false with an empty return message.
             if (null == pGMFunc)
             {
                 return false;

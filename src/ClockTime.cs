@@ -733,7 +733,6 @@ namespace OBBENOR
                     {
                         return true;
                     }
-                    nUpYear++;
                 }
             }
             //按月日
@@ -997,6 +996,10 @@ namespace OBBENOR
         private CSecTime MakeTime(int year, int month, int day, int hour, int minute, int second)
         {
             CSecTime time = new CSecTime();
+            // An impossible date such as February 30 comes only from a set Month other than January
+            // or a set Day above 28. January 1st matches neither, so the search passes over it.
+            if (day > DateTime.DaysInMonth(year, month))
+                day = month = 1;
             time.SetTime(year, month, day, hour, minute, second);
             return time;
         }

@@ -22,7 +22,7 @@ namespace OBBENOR
     {
         public ProcessState OldState { get; private set; }
         public ProcessState NewState { get; private set; }
-        public bool Cancel { get; private set; }
+        public bool Cancel { get; set; }
 
         public void Init(ProcessState oldState, ProcessState newState)
         {
@@ -375,6 +375,7 @@ namespace OBBENOR
 
         public void RunImmediately(Process process)
         {
+            var oldUpdating = updating;
             updating = true;
             var oldProcess = currentProcess;
             _UpdateProcess(0, process, attach);
@@ -387,7 +388,7 @@ namespace OBBENOR
                 process.Free();
             }
             currentProcess = oldProcess;
-            updating = false;
+            updating = oldUpdating;
         }
 
         public Process CurrentProcess
