@@ -19,6 +19,20 @@ public class TSVReader: IDisposable
 	{
 		get { return seperator; }
 	}
+
+	public TSVReader(TxtTabFile tableFile, char seperator = ',')
+	{
+		this.tableFile = tableFile;
+		this.seperator = seperator;
+		maxRow = tableFile.RowCount;
+		rows = StackPool<int>.Allocate();
+		headerStack = StackPool<int>.Allocate();
+		// The outermost level steps one row at a time; ReadLine and _UpdateLength peek at it.
+		lens = StackPool<int>.Allocate();
+		lens.Push(1);
+		keyCols = StackPool<int>.Allocate();
+		keys = StackPool<string>.Allocate();
+	}
 	public enum Options
 	{
 		Horizontal = 1,
