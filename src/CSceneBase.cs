@@ -1,5 +1,5 @@
 using LevelEditor;
-using LevelEditor.LevelEditorBlock;
+using static LevelEditor.LevelEditorBlock;
 using System.Collections.Generic;
 using System;
 using System.Linq;
@@ -168,6 +168,8 @@ namespace OBBENOR
             m_dwMapID = dwMapID;
 
             m_isOpenWorld = bIsOpenWorld;
+
+            CDebugLineMgr.Instance().m_pScene = this;
 
             if (pszBmpFileName != "")
             {                
@@ -582,7 +584,6 @@ namespace OBBENOR
             if (dwFrameBeginTime >= FrameBeginTime)
             {   
                 pausedDuration = dwFrameBeginTime - FrameBeginTime;
-                FrameBeginTime = dwFrameBeginTime;
             }
             paused = false;
         }
@@ -1914,13 +1915,13 @@ namespace OBBENOR
             return true;
         }
 
-        public bool GetGroundPoint(float x, float z, out CHMVector3D highestPoint)
+        public bool GetGroundPoint(float x, float z, out CFloatVector3 highestPoint)
         {
             if (m_oHeightMapToolkit != null)
             {
                 return m_oHeightMapToolkit.GetHeight(x, z, out highestPoint);
             }
-            highestPoint = CHMVector3D.INVALID;
+            highestPoint = CFloatVector3.INVALID;
 
             return false;
         }
@@ -2177,6 +2178,15 @@ namespace OBBENOR
 
         public bool GetMaxLineMove(int nSampleNpcType, CFloatVector2 roPosFrom, float fAirHeight, float fDirection, float fDistance, out CFloatVector2 roPosTo, float fMinCheckDistance, CDynamicBlockProxy pDynamicBlockProxy)
         {
+            // a unit that ignores dynamic blocks has no proxy: only the static blocks stop it
+            if (pDynamicBlockProxy == null)
+            {
+                CFloatVector2 oOffset = new CFloatVector2(_GetSceneXOffset() / 10 * 100L, _GetSceneYOffset() / 10 * 100L);
+                bool bRet = m_pBlockInfo.GetMaxLineMove(roPosFrom - oOffset, fAirHeight, fDirection, fDistance, out roPosTo, fMinCheckDistance, null);
+                roPosTo += oOffset;
+                return bRet;
+            }
+
             return pDynamicBlockProxy.GetMaxLineMove(nSampleNpcType, roPosFrom, fAirHeight, fDirection, fDistance, out roPosTo, fMinCheckDistance);
         }
 
