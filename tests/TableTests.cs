@@ -20,12 +20,13 @@ namespace OBBENOR.Tests
             public int m_nID;
             public string m_strName;
             public EItemKind m_eKind;
+            public CFloatVector2 m_oPos;
             public List<int> m_oListCost;
 
             public TSVReader UnMarshal(TSVReader reader)
             {
                 return reader.Read("ID").Read(ref m_nID).Read("Name").Read(ref m_strName).Read("Kind").Read(ref m_eKind)
-                    .Read("Costs").Read(ref m_oListCost);
+                    .Read("Pos").Read(ref m_oPos).Read("Costs").Read(ref m_oListCost);
             }
         }
 
@@ -51,6 +52,8 @@ namespace OBBENOR.Tests
             Assert.Equal(2, oShield.m_nID);
             Assert.Equal("Shield", oShield.m_strName);
             Assert.Equal(EItemKind.Armor, oShield.m_eKind);
+            Assert.Equal(3f, oShield.m_oPos.m_fX);
+            Assert.Equal(4.25f, oShield.m_oPos.m_fY);
             Assert.Equal(new[] { 5 }, oShield.m_oListCost);
             Assert.Equal(new[] { 1, 2, 3 }, oDicItem[3].m_oListCost);
         }
