@@ -361,7 +361,8 @@ namespace OBBENOR
                         nDownDay--;
                     }
 
-                    nDownYear--;
+                    // Back to Day, or to 1 so the next pass wraps to the last day a year earlier.
+                    nDownDay = Day != -1 ? Day : 1;
                 }
 
             }
@@ -689,6 +690,10 @@ namespace OBBENOR
                 {
                     return false;
                 }
+                // Any month but the reference one is searched from its 1st when Day is -1.
+                if (Day == -1 && cnMonth != Month)
+                    nUpDay = 1;
+
                 poNextClockTime = MakeTime(nUpYear, nUpMonth, nUpDay, nUpHour, nUpMinute, 0);
 
                 if (this == poNextClockTime)

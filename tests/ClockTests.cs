@@ -75,7 +75,10 @@ namespace OBBENOR.Tests
         [InlineData("D31H8m0", false, 2024, 5, 15, "2024-03-31")]
         [InlineData("D31H8m0", true, 2024, 4, 15, "2024-05-31")]
         [InlineData("M2D29H8m0", true, 2025, 3, 1, "2028-02-29")]
-        public void ClockPatternPassesOverImpossibleDates(string strPattern, bool bNext, int nYear, int nMonth, int nDay, string strExpected)
+        [InlineData("M2D29H8m0", false, 2026, 3, 1, "2024-02-29")]
+        [InlineData("M2W1H8m0", false, 2024, 2, 4, "2023-02-27")]
+        [InlineData("M2H8m0", true, 2024, 3, 15, "2025-02-01")]
+        public void ClockPatternSearchPassesOverImpossibleDatesToTheRightMoment(string strPattern, bool bNext, int nYear, int nMonth, int nDay, string strExpected)
         {
             ClockTime oClock;
             Assert.True(ClockTime.Parse(strPattern, out oClock));
