@@ -288,8 +288,8 @@ namespace OBBENOR
                     // The target month is later in the calendar than the reference month, so it
                     // last occurred in the previous year. With Day set, the same month and an
                     // earlier day also mean the previous year, as does the same day before
-                    // Hour:Minute. With Day at -1 and the same month, the candidate stays in the
-                    // current year on the reference day.
+                    // Hour:Minute. With Day at -1 and the same month, the candidate is the
+                    // reference day, or the day before it when Hour:Minute is still ahead.
                     nDownYear--;
                 }
                 else if (Day != -1 && nDayOfMonth < Day && nMonth == Month)
@@ -303,11 +303,23 @@ namespace OBBENOR
                         nDownYear--;
                     }
                 }
+                else if (Day == -1 && nMonth == Month && (nHourOfDay < Hour || (nHourOfDay == Hour && nMinuteOfHour < Minute)))
+                {
+                    // Yesterday; from the 1st, the month's last day a year earlier (set below).
+                    nDownDay--;
+                    if (nDownDay == 0)
+                    {
+                        nDownYear--;
+                    }
+                }
 
                 if (Year != -1 && nDownYear < Year)
                 {
                     return false;
                 }
+                // Any month but the reference one is searched from its last day when Day is -1.
+                if (Day == -1 && (nMonth != Month || nDownDay == 0))
+                    nDownDay = DateTime.DaysInMonth(nDownYear, Month);
 
                 poLastClockTime = MakeTime(nDownYear, nDownMonth, nDownDay, nDownHour, nDownMinute, 0);
 
@@ -325,6 +337,7 @@ namespace OBBENOR
                     {
                         if (nDownDay == 1)
                         {
+                            nDownYear--;
                             int days = sm_abtDays[Month - 1];
                             if (IsLeapYear(nDownYear) == true && Month == 2)
                             {
@@ -332,7 +345,6 @@ namespace OBBENOR
                             }
 
                             nDownDay = days;
-                            nDownYear--;
                         }
                         else
                         {
@@ -682,6 +694,16 @@ namespace OBBENOR
                 {
                     if (cnHourOfDay > Hour || (cnHourOfDay == Hour && cnMinuteOfHour > Minute))
                     {
+                        nUpYear++;
+                    }
+                }
+                else if (Day == -1 && cnMonth == Month && (cnHourOfDay > Hour || (cnHourOfDay == Hour && cnMinuteOfHour > Minute)))
+                {
+                    // Tomorrow; after the month's last day, the 1st a year later.
+                    nUpDay++;
+                    if (nUpDay > DateTime.DaysInMonth(nUpYear, Month))
+                    {
+                        nUpDay = 1;
                         nUpYear++;
                     }
                 }

@@ -78,11 +78,17 @@ namespace OBBENOR.Tests
         [InlineData("M2D29H8m0", false, 2026, 3, 1, "2024-02-29")]
         [InlineData("M2W1H8m0", false, 2024, 2, 4, "2023-02-27")]
         [InlineData("M2H8m0", true, 2024, 3, 15, "2025-02-01")]
-        public void ClockPatternSearchPassesOverImpossibleDatesToTheRightMoment(string strPattern, bool bNext, int nYear, int nMonth, int nDay, string strExpected)
+        [InlineData("M2H8m0", false, 2024, 3, 15, "2024-02-29")]
+        [InlineData("M2H8m0", false, 2024, 2, 10, "2024-02-09", 7)]
+        [InlineData("M2H8m0", false, 2024, 2, 1, "2023-02-28", 7)]
+        [InlineData("M2H8m0", true, 2024, 2, 10, "2024-02-11")]
+        [InlineData("M1H8m0", true, 2024, 1, 31, "2025-01-01")]
+        [InlineData("M2W4H8m0", false, 2025, 2, 1, "2024-02-29")]
+        public void ClockPatternSearchPassesOverImpossibleDatesToTheRightMoment(string strPattern, bool bNext, int nYear, int nMonth, int nDay, string strExpected, int nHour = 12)
         {
             ClockTime oClock;
             Assert.True(ClockTime.Parse(strPattern, out oClock));
-            CSecTime oFrom = _Time(nYear, nMonth, nDay, 12, 0);
+            CSecTime oFrom = _Time(nYear, nMonth, nDay, nHour, 0);
 
             CSecTime oFound;
             Assert.True(bNext ? oClock.GetNextClockTime(oFrom, out oFound, ClockTime.EClockRange.CLOCK_CLOSE_RANGE)
