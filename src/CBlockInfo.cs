@@ -26,7 +26,7 @@ namespace OBBENOR
         private float m_fMaxX;
         private float m_fMaxY;
         private double m_dMaxDistance;
-        private byte[] m_pBlockNumberInfo;
+        private ushort[] m_pBlockNumberInfo;
         private int[,] aBlockDir = new int[,] { { 0, -1 }, { -1, 0 }, { 1, 0 }, { 0, 1 }, { -1, 1 }, { 1, -1 }, { -1, -1 }, { 1, 1 } };
         private CVariableCircularQueue<URectIndex> Q = new CVariableCircularQueue<URectIndex>( 1u, 2147483647u );
         private string m_strName = "";
@@ -84,7 +84,43 @@ namespace OBBENOR
                 _InitBigRectData();
             }
 
+            // 计算格子序号
+            _InitBlockNumberInfo();
+
             return true;
+        }
+
+        /// <summary>
+        /// 计算格子序号: 八方向相连的无阻挡格子同一序号(从1开始), 阻挡格子为0
+        /// </summary>
+        private void _InitBlockNumberInfo()
+        {
+            m_pBlockNumberInfo = new ushort[ m_dwRectNumX * m_dwRectNumY ];
+            ushort wNumber = 0;
+            for( uint dwOffset = 0; dwOffset < m_pBlockNumberInfo.Length && wNumber < ushort.MaxValue; ++dwOffset )
+            {
+                URectIndex uRectIndex = new URectIndex();
+                uRectIndex.m_dwX = ( ushort )(dwOffset % m_dwRectNumX);
+                uRectIndex.m_dwY = ( ushort )(dwOffset / m_dwRectNumX);
+                if( m_pBlockNumberInfo[ dwOffset ] != 0 || HasBlockRectIndex( uRectIndex, null ) ) continue;
+
+                m_pBlockNumberInfo[ dwOffset ] = ++wNumber;
+                Q.Push( uRectIndex );
+                while( !Q.Empty() )
+                {
+                    URectIndex uCur = Q.Front;
+                    Q.Pop();
+                    for( int i = 0; i < aBlockDir.GetLength( 0 ); ++i )
+                    {
+                        uRectIndex.m_dwX = ( ushort )(uCur.m_dwX + aBlockDir[ i, 0 ]);
+                        uRectIndex.m_dwY = ( ushort )(uCur.m_dwY + aBlockDir[ i, 1 ]);
+                        if( !IsLegealRectIndex( uRectIndex ) || m_pBlockNumberInfo[ _GetArrayOffset( uRectIndex ) ] != 0 || HasBlockRectIndex( uRectIndex, null ) ) continue;
+
+                        m_pBlockNumberInfo[ _GetArrayOffset( uRectIndex ) ] = wNumber;
+                        Q.Push( uRectIndex );
+                    }
+                }
+            }
         }
 
         /// <summary>

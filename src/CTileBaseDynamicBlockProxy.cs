@@ -489,10 +489,10 @@ namespace OBBENOR
                             BlockInfoDetail change = m_oMapRectIndex2Count[uRectIndex.m_dwRectIndex];
                             m_oMapRectIndex2Count[uRectIndex.m_dwRectIndex] = m_oMapRectIndexOverlap[uRectIndex.m_dwRectIndex][nMobb];
                             m_oMapRectIndexOverlap[uRectIndex.m_dwRectIndex][nMobb] = change;
-                            change = m_oMapRectIndex2Count[uRectIndex.m_dwRectIndex];
-                            change.dwCount = dwCount;
-                            m_oMapRectIndex2Count[uRectIndex.m_dwRectIndex] = change;
                         }
+                        BlockInfoDetail oTop = m_oMapRectIndex2Count[uRectIndex.m_dwRectIndex];
+                        oTop.dwCount = dwCount;
+                        m_oMapRectIndex2Count[uRectIndex.m_dwRectIndex] = oTop;
                     }
                 }
             }
@@ -564,10 +564,10 @@ namespace OBBENOR
                                 BlockInfoDetail change = m_oMapBigRectIndex2Count[tmpBigRectIndex.m_dwRectIndex];
                                 m_oMapBigRectIndex2Count[tmpBigRectIndex.m_dwRectIndex] = m_oMapBigRectIndexOverlap[tmpBigRectIndex.m_dwRectIndex][nMobb];
                                 m_oMapBigRectIndexOverlap[tmpBigRectIndex.m_dwRectIndex][nMobb] = change;
-                                change = m_oMapBigRectIndex2Count[tmpBigRectIndex.m_dwRectIndex];
-                                change.dwCount = dwCount;
-                                m_oMapBigRectIndex2Count[tmpBigRectIndex.m_dwRectIndex] = change;
                             }
+                            BlockInfoDetail oTop = m_oMapBigRectIndex2Count[tmpBigRectIndex.m_dwRectIndex];
+                            oTop.dwCount = dwCount;
+                            m_oMapBigRectIndex2Count[tmpBigRectIndex.m_dwRectIndex] = oTop;
                         }
 
                     }
@@ -1091,7 +1091,7 @@ namespace OBBENOR
                 CDynamicMouldBlockInfo MouldBlockInfo = new CDynamicMouldBlockInfo();
                 m_oMapDynamicMouldBlockInfo[(uint)strBlockName] = MouldBlockInfo;
                 m_oMapDynamicMouldBlockInfo[(uint)strBlockName].m_strBlockName = kvp.Value.strBlockName;
-                m_oMapDynamicMouldBlockInfo[(uint)strBlockName].m_dwDynamicMouldBlockID = m_dwNextDynamicMouldBlockID;
+                m_oMapDynamicMouldBlockInfo[(uint)strBlockName].m_dwDynamicMouldBlockID = (uint)strBlockName;
                 // 根据索引信息增加矩阵个数
 
                 foreach (KeyValuePair<int, int> v in kvp.Value.oVecRect)
