@@ -1434,6 +1434,11 @@ namespace OBBENOR
 
             m_oMapTransferDoor.Remove(dwDoorID);
 
+            foreach (List<CTransferDoorLinkInfo> oDoorLinkList in m_oMapTransferDoorLinkInfo.Values)
+            {
+                oDoorLinkList.RemoveAll(oLink => oLink.DoorID == dwDoorID);
+            }
+
             Message_DoorChange oMsg = SceneCallBack.MessageDispatcher().CreateMessage<Message_DoorChange>();
 
             oMsg.m_bIsClose = true;
@@ -1889,6 +1894,41 @@ namespace OBBENOR
             float fHeight, 
             float fAngle)
         {
+            dwDynamicMouldBlockID = ((CTileBaseDynamicBlockProxy)m_pDynamicBlockProxy).AddBoundBoxMouldBlock(dwDynamicMouldBlockID,
+                fPosX * BlockDefine.G_POPO_PER_M, fPosY * BlockDefine.G_POPO_PER_M, fWidth * BlockDefine.G_POPO_PER_M, fHeight * BlockDefine.G_POPO_PER_M,
+                fAngle, float.MaxValue, GroundType.Normal);
+
+            if (dwDynamicMouldBlockID == 0)
+            {
+                return 0;
+            }
+
+            m_oVecDoorID.Add(dwDynamicMouldBlockID);
+
+            Message_DoorChange oMsg = SceneCallBack.MessageDispatcher().CreateMessage<Message_DoorChange>();
+
+            oMsg.m_bIsClose = true;
+
+            oMsg.m_bIsNeedVisual = bIsNeedVisual;
+
+            oMsg.m_dwDynamicBlockID = dwDynamicMouldBlockID;
+
+            oMsg.m_dwDoorID = dwDoorID;
+
+            oMsg.m_fAngle = fAngle;
+
+            oMsg.m_fLandScape = fWidth;
+
+            oMsg.m_fPortrait = fHeight;
+
+            oMsg.m_fX = fPosX;
+
+            oMsg.m_fY = fPosY;
+
+            oMsg.m_bIsTransferDoor = false;
+
+            SceneCallBack.MessageDispatcher().PostMessage(oMsg);
+
             return dwDynamicMouldBlockID;
         }
 
