@@ -503,6 +503,14 @@ namespace OBBENOR
 
         void _VertexMoveUpdate(uint dwCurTimeStamp)
         {
+            float fX = 0, fAirHeight = 0, fY = 0, fDirX = 0, fDirY = 0, fDirZ = 0;
+
+            CNavDynamicBlockProxy._GetPosition(m_pUnitBase.MoveController.AgentID, ref fX, ref fAirHeight, ref fY, ref fDirX, ref fDirY, ref fDirZ);
+            m_oCurPos.m_fX = fX * 100;
+            m_oCurPos.m_fY = fY * 100;
+            m_fAirHeight = fAirHeight;
+            if (fDirX != 0 && fDirZ != 0)
+                m_fFaceDirection = (float)BlockDefine.To360Angle(57.29577951308232 * Math.Atan2(fDirX, fDirZ));
         }
 
         void _AgentMoveUpdate(uint dwCurTimeStamp)
