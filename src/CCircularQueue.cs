@@ -1,63 +1,22 @@
 /*
- * Ring buffers. CCircularQueue has a fixed capacity; Index2Pos turns an index counted from the
- * front into a slot of the ring and Pos2Index turns it back, so a stored slot stays valid while
- * Pop and Push rotate the ring. CVariableCircularQueue starts at one capacity and doubles up to a
- * maximum; Push refuses an element when the maximum is reached.
+ * Ring buffers. CVariableCircularQueue starts at one capacity and doubles up to a maximum; Push
+ * refuses an element when the maximum is reached. CCircularQueue is one whose capacity is its
+ * maximum, so it never grows: Index2Pos turns an index counted from the front into a slot of the
+ * ring and Pos2Index turns it back, and a stored slot stays valid while Pop and Push rotate it.
  */
 using System;
 
 namespace OBBENOR
 {
-    public class CCircularQueue<T>
+    public class CCircularQueue<T> : CVariableCircularQueue<T>
     {
-        private T[] m_aData = new T[0];
-        private int m_nHead = 0;
-        private int m_nSize = 0;
+        public CCircularQueue() : base(1, 1)
+        {
+        }
 
         public bool Init(int nCapacity)
         {
-            m_aData = new T[nCapacity];
-            m_nHead = 0;
-            m_nSize = 0;
-            return true;
-        }
-
-        public int Size()
-        {
-            return m_nSize;
-        }
-
-        public bool Push(T oData)
-        {
-            if (m_nSize == m_aData.Length)
-            {
-                return false;
-            }
-            m_aData[Index2Pos(m_nSize)] = oData;
-            ++m_nSize;
-            return true;
-        }
-
-        public void Pop()
-        {
-            if (m_nSize == 0)
-            {
-                return;
-            }
-            m_aData[m_nHead] = default(T);
-            m_nHead = (m_nHead + 1) % m_aData.Length;
-            --m_nSize;
-        }
-
-        public T Front
-        {
-            get { return m_aData[m_nHead]; }
-        }
-
-        public T this[int nIndex]
-        {
-            get { return m_aData[Index2Pos(nIndex)]; }
-            set { m_aData[Index2Pos(nIndex)] = value; }
+            return Init((uint)nCapacity, (uint)nCapacity);
         }
 
         public int Index2Pos(int nIndex)
@@ -73,8 +32,8 @@ namespace OBBENOR
 
     public class CVariableCircularQueue<T>
     {
-        private T[] m_aData;
-        private int m_nHead;
+        protected T[] m_aData;
+        protected int m_nHead;
         private int m_nSize;
         private uint m_dwMaxSize;
 
