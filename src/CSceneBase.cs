@@ -242,6 +242,9 @@ namespace OBBENOR
 
             m_oAgentMoveDataCacheMgr.Init(false);
             #endregion
+            m_oTransferDoorTimer.m_pSceneBase = this;
+
+            m_pTimerMgr.SetTimer(m_oTransferDoorTimer, "TransferDoorTimer", BlockDefine.sm_dwTransferDoorIntervalTime, 0xffffffff, 0);
             return true;
         }
 
@@ -250,6 +253,8 @@ namespace OBBENOR
         /// </summary>
         public void UnInit()
         {
+            m_pTimerMgr.KillTimer(m_oTransferDoorTimer);
+
             CDebugLineMgr.Instance().m_pScene = null;
 
             PlayerMgr.UnInit();
@@ -559,6 +564,8 @@ namespace OBBENOR
         protected List<uint> m_oVecDoorID = new List<uint>();
 
         protected SortedDictionary<uint, CTransferDoorInfo> m_oMapTransferDoor = new SortedDictionary<uint, CTransferDoorInfo>();
+
+        private TransferDoorTimer m_oTransferDoorTimer = new TransferDoorTimer();
 
         private Dictionary<ushort, List<CTransferDoorLinkInfo>> m_oMapTransferDoorLinkInfo = new Dictionary<ushort, List<CTransferDoorLinkInfo>>();
 
@@ -1810,7 +1817,7 @@ namespace OBBENOR
                 List<CTransferDoorLinkInfo> oDoorLinkList;
                 if (!m_oMapTransferDoorLinkInfo.TryGetValue(pMin.m_oCrossBlockNavInfo.m_dwDestBlockID, out oDoorLinkList))
                 {
-                    return false;
+                    continue;
                 }
                 
                 foreach (CTransferDoorLinkInfo stDoorLinkInfo in oDoorLinkList)

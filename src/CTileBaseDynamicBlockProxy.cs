@@ -919,12 +919,7 @@ namespace OBBENOR
         {
             fX -= m_pSceneBase._GetSceneXOffset() / 10 * 100L;
             fY -= m_pSceneBase._GetSceneYOffset() / 10 * 100L;
-            URectIndex uSrc;
-            if (m_pBlockInfo.GetRectIndex(fX, fY, out uSrc))
-            {
-                return uSrc.m_eGroundType;
-            }
-            return GroundType.Normal;
+            return Get3DRectIndex(fX, fY).m_eGroundType;
         }
 
         public URectIndex Get3DBigRectIndex(URectIndex uSrc)

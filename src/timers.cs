@@ -24,4 +24,14 @@ namespace OBBENOR
             m_pUnitBase.MoveController.OnCrossBlockNavigateTimer(m_oDestPos);
         }
     }
+
+    public class TransferDoorTimer : CTimer
+    {
+        public CSceneBase m_pSceneBase;
+
+        public override void OnTimer()
+        {
+            m_pSceneBase.OnTransferDoorTimer();
+        }
+    }
 }

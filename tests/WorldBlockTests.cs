@@ -76,6 +76,12 @@ namespace OBBENOR.Tests
             Assert.Equal(-1, oProxy.GetDynamicMouldBlockIDByName("box"));
             Assert.False(oProxy.RemoveDynamicBlock(dwBox));
             Assert.True(WorldScene.HasBlock(oScene, 1000f, 1380f));
+
+            // a block of another ground type marks its cells with it and does not block them
+            oProxy.AddBoundBoxMouldBlock(0, 300.0, 500.0, 100.0, 100.0, 0.0, 0f, (LevelEditorBlock.GroundType)2, "mud");
+            Assert.Equal((LevelEditorBlock.GroundType)2, oScene.GetGroundTypeByClient(null, 3f, 5f));
+            Assert.Equal(LevelEditorBlock.GroundType.Normal, oScene.GetGroundTypeByClient(null, 3f, 7f));
+            Assert.False(WorldScene.HasBlock(oScene, 300f, 500f));
         }
 
         [Fact]

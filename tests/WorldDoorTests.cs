@@ -14,19 +14,6 @@ namespace OBBENOR.Tests
     }
 
     /// <summary>
-    /// The game's door timer: checks the scene's transfer doors every 100 ms.
-    /// </summary>
-    public class CTransferDoorTimer : CTimer
-    {
-        public CSceneBase m_pScene;
-
-        public override void OnTimer()
-        {
-            m_pScene.OnTransferDoorTimer();
-        }
-    }
-
-    /// <summary>
     /// Block changes, doors and cross-block routes on the example's map (wall.bmp: a wall over
     /// x = 7.5..8.5 m up to y = 10 m, a closed room x = 12.5..15.5 m, y = 0..3 m). The scene's
     /// public calls take metres; block queries take centimetres.
@@ -39,13 +26,6 @@ namespace OBBENOR.Tests
         public WorldDoorTests()
         {
             m_oScene = WorldScene.New(m_oCallBack);
-        }
-
-        private void _StartDoorTimer()
-        {
-            CTransferDoorTimer oTimer = new CTransferDoorTimer();
-            oTimer.m_pScene = m_oScene;
-            m_oScene.TimerMgr.SetTimer(oTimer, "TransferDoor", 100, 0xffffffff, 0);
         }
 
         private bool _Navigate(CFloatVector2 oSrc, CFloatVector2 oDest)
@@ -106,12 +86,17 @@ namespace OBBENOR.Tests
         [Fact]
         public void S12_ATransferDoorSendsAUnitInItToItsTargetOnTheDoorTimerUntilItCloses()
         {
-            _StartDoorTimer();
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 10f, 2f);
             Assert.True(m_oScene.OpenTransferDoor(3, 10f, 2f, 1f, 1f, 0f, 14f, 1.5f, 200, true));
             CTransferDoorInfo oDoor;
             Assert.True(m_oScene.GetOpenTransferDoor(3, out oDoor));
-            for (int nFrame = 0; nFrame < 20; nFrame++)
+            // the scene checks its doors every sm_dwTransferDoorIntervalTime (1 s) from Init
+            for (int nFrame = 0; nFrame < 19; nFrame++)
+            {
+                SceneExample.Frame(m_oScene, m_oCallBack, 50);
+            }
+            Assert.Equal(new CFloatVector2(10f, 2f), oUnit.MoveController.RealCurPos);
+            for (int nFrame = 0; nFrame < 6; nFrame++)
             {
                 SceneExample.Frame(m_oScene, m_oCallBack, 50);
             }
@@ -120,7 +105,7 @@ namespace OBBENOR.Tests
             m_oScene.CloseTransferDoor(3);
             Assert.False(m_oScene.GetOpenTransferDoor(3, out oDoor));
             ExampleUnit oLater = SceneExample.AddUnit(m_oScene, m_oCallBack, 2, 10f, 2f);
-            for (int nFrame = 0; nFrame < 10; nFrame++)
+            for (int nFrame = 0; nFrame < 25; nFrame++)
             {
                 SceneExample.Frame(m_oScene, m_oCallBack, 50);
             }
@@ -130,7 +115,6 @@ namespace OBBENOR.Tests
         [Fact]
         public void S13_CrossBlockNavigateWalksToTheTransferDoorIntoTheClosedRoomAndOnToTheDestination()
         {
-            _StartDoorTimer();
             List<EMoveType> oVecMoveType = new List<EMoveType>();
             m_oCallBack.MessageDispatcher().AddHandler(Message_StartMove.MessageType, m => oVecMoveType.Add(((Message_StartMove)m).m_eMoveType));
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 3f, 5f);
@@ -162,6 +146,19 @@ namespace OBBENOR.Tests
             Assert.Equal(new[] { new CFloatVector2(10f, 2f), new CFloatVector2(14f, 2f) }, oVecPath.ConvertAll(n => n.m_oDestPos));
             m_oScene.CloseTransferDoor(3);
             Assert.False(m_oScene.GetCrossBlockNavigateConnectionInfo(new CFloatVector2(3f, 5f), new CFloatVector2(14f, 2f), oVecPath));
+        }
+
+        [Fact]
+        public void ACrossBlockSearchGoesOnPastANearerRegionWithNoDoorsOut()
+        {
+            // rooms.bmp: one row of 32 cells of 50 cm, cells 10 and 21 blocked: regions A, B and C
+            ExampleScene oScene = WorldScene.New(m_oCallBack, "data/world/rooms.bmp");
+            oScene.OpenTransferDoor(1, 1.5f, 0.25f, 0.5f, 0.5f, 0f, 7f, 0.25f, 200, true);
+            oScene.OpenTransferDoor(2, 4.5f, 0.25f, 0.5f, 0.5f, 0f, 12f, 0.25f, 200, true);
+
+            List<CCrossBlockNavPathNode> oVecPath = new List<CCrossBlockNavPathNode>();
+            Assert.True(oScene.GetCrossBlockNavigateConnectionInfo(new CFloatVector2(2.5f, 0.25f), new CFloatVector2(14f, 0.25f), oVecPath));
+            Assert.Equal(new[] { new CFloatVector2(4.5f, 0.25f), new CFloatVector2(14f, 0.25f) }, oVecPath.ConvertAll(n => n.m_oDestPos));
         }
     }
 }
