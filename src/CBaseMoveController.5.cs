@@ -505,19 +505,8 @@ namespace OBBENOR
             return true;
         }
 
-        void _VertexMoveUpdate(uint dwCurTimeStamp)
-        {
-            float fX = 0, fAirHeight = 0, fY = 0, fDirX = 0, fDirY = 0, fDirZ = 0;
-
-            CNavDynamicBlockProxy._GetPosition(m_pUnitBase.MoveController.AgentID, ref fX, ref fAirHeight, ref fY, ref fDirX, ref fDirY, ref fDirZ);
-            m_oCurPos.m_fX = fX * 100;
-            m_oCurPos.m_fY = fY * 100;
-            m_fAirHeight = fAirHeight;
-            if (fDirX != 0 && fDirZ != 0)
-                m_fFaceDirection = (float)BlockDefine.To360Angle(57.29577951308232 * Math.Atan2(fDirX, fDirZ));
-        }
-
-        void _AgentMoveUpdate(uint dwCurTimeStamp)
+        // 取导航代理的位置和朝向, 返回代理位置(米)
+        CFloatVector2 _VertexMoveUpdate(uint dwCurTimeStamp)
         {
             float fX = 0;
             float fAirHeight = 0;
@@ -533,8 +522,12 @@ namespace OBBENOR
             m_fAirHeight = fAirHeight;
             if (fDirX != 0 && fDirZ != 0)
                 m_fFaceDirection = (float)BlockDefine.To360Angle(57.29577951308232 * Math.Atan2(fDirX, fDirZ));
+            return new CFloatVector2(fX, fY);
+        }
 
-            if (BlockDefine.Distance2(new CFloatVector2(fX, fY), this.m_oAgentMoveData.m_oFinalPos) < this.m_oAgentMoveData.m_fKeepDistance * this.m_oAgentMoveData.m_fKeepDistance)
+        void _AgentMoveUpdate(uint dwCurTimeStamp)
+        {
+            if (BlockDefine.Distance2(_VertexMoveUpdate(dwCurTimeStamp), this.m_oAgentMoveData.m_oFinalPos) < this.m_oAgentMoveData.m_fKeepDistance * this.m_oAgentMoveData.m_fKeepDistance)
             {
                 _RealyStopFirstMove();
                 return;
