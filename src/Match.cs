@@ -481,7 +481,7 @@ namespace OBBENOR.common
         /// </summary>
         IDictionaryEnumerator IDictionary.GetEnumerator()
         {
-            return new Enumerator(this);
+            return new Enumerator(this, true);
         }
 
         #region 枚举器
@@ -494,13 +494,15 @@ namespace OBBENOR.common
             , IEnumerator<KeyValuePair<K, V>>
             , IDictionaryEnumerator
         {
-            public Enumerator(ListDictionary<K, V> dict)
+            public Enumerator(ListDictionary<K, V> dict, bool asEntry = false)
             {
                 // The enumerator starts before the first element, and Current holds the default
                 // pair until MoveNext succeeds.
                 i = -1;
                 this.dict = dict;
                 current = default(KeyValuePair<K, V>);
+                // Handed out as an IDictionaryEnumerator, it gives DictionaryEntry items.
+                this.asEntry = asEntry;
             }
 
             /// <summary>
@@ -555,7 +557,7 @@ namespace OBBENOR.common
             {
                 get
                 {
-                    return Current;
+                    return asEntry ? (Object)Entry : Current;
                 }
             }
 

@@ -355,6 +355,7 @@ public class TSVReader: IDisposable
 			{
 				string valueString = "";
 				Table.FastGetValue(row, col, valueString, out valueString);
+				if (valueString.Length > 0)
 				foreach (string s in valueString.Split(Seperator))
 				{
 					object val = GetValue(elementType, s);
@@ -409,6 +410,7 @@ public class TSVReader: IDisposable
 			{
 				string valueString = "";
 				Table.FastGetValue(row, col, valueString, out valueString);
+				if (valueString.Length > 0)
 				foreach (string s in valueString.Split(Seperator))
 				{
 					object val = GetValue(elementType, s);
@@ -482,6 +484,7 @@ public class TSVReader: IDisposable
 			{
 				string valueString = "";
 				Table.FastGetValue(row, col, valueString, out valueString);
+				if (valueString.Length > 0)
 				foreach (string s in valueString.Split(Seperator))
 				{
 					object val = GetValue(elementType, s);
@@ -536,6 +539,7 @@ public class TSVReader: IDisposable
 			{
 				string valueString = "";
 				Table.FastGetValue(row, col, valueString, out valueString);
+				if (valueString.Length > 0)
 				foreach (string s in valueString.Split(Seperator))
 				{
 					object val = GetValue(elementType, s);

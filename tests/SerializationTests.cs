@@ -97,5 +97,24 @@ namespace OBBENOR.Tests
             Assert.Equal(new[] { "b", "a", "c" }, oDst.Keys);
             Assert.Equal(new[] { 20, 1, 3 }, oDst.Values);
         }
+
+        [Fact]
+        public void ListDictionaryInsideAnotherRoundTrips()
+        {
+            var oInner = new ListDictionary<string, int>();
+            oInner["arrows"] = 12;
+            var oSrc = new ListDictionary<int, ListDictionary<string, int>>();
+            oSrc[503] = oInner;
+            var os = new COctetsStream();
+            oSrc.Marshal(os);
+
+            var oDst = new ListDictionary<int, ListDictionary<string, int>>();
+            oDst.UnMarshal(os);
+
+            Assert.Equal(new[] { 503 }, oDst.Keys);
+            Assert.Equal(new[] { "arrows" }, oDst[503].Keys);
+            Assert.Equal(new[] { 12 }, oDst[503].Values);
+            Assert.True(os.eos());
+        }
     }
 }

@@ -47,7 +47,7 @@ namespace OBBENOR.Tests
         {
             Dictionary<int, CItemRow> oDicItem = _ReadItems("items.tsv", false);
 
-            Assert.Equal(new[] { 1, 2, 3 }, oDicItem.Keys);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, oDicItem.Keys);
             CItemRow oShield = oDicItem[2];
             Assert.Equal(2, oShield.m_nID);
             Assert.Equal("Shield", oShield.m_strName);
@@ -56,6 +56,12 @@ namespace OBBENOR.Tests
             Assert.Equal(4.25f, oShield.m_oPos.m_fY);
             Assert.Equal(new[] { 5 }, oShield.m_oListCost);
             Assert.Equal(new[] { 1, 2, 3 }, oDicItem[3].m_oListCost);
+        }
+
+        [Fact]
+        public void AnEmptyListCellIsAnEmptyList()
+        {
+            Assert.Empty(_ReadItems("items.tsv", false)[4].m_oListCost);
         }
 
         [Fact]
