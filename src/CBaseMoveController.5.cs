@@ -520,7 +520,7 @@ namespace OBBENOR
             m_oCurPos.m_fX = fX * 100;
             m_oCurPos.m_fY = fY * 100;
             m_fAirHeight = fAirHeight;
-            if (fDirX != 0 && fDirZ != 0)
+            if (fDirX != 0 || fDirZ != 0)
                 m_fFaceDirection = (float)BlockDefine.To360Angle(57.29577951308232 * Math.Atan2(fDirX, fDirZ));
             return new CFloatVector2(fX, fY);
         }

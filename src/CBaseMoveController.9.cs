@@ -375,6 +375,9 @@ namespace OBBENOR {
             m_oMoveByDirectionData.m_fDiscreteSegmentDeltaX = (float)oMoveByDirectionState.m_dDiscreteSegmentDeltaX;
             m_oMoveByDirectionData.m_fDiscreteSegmentDeltaY = (float)oMoveByDirectionState.m_dDiscreteSegmentDeltaY;
             m_oMoveByDirectionData.m_bIsIgnoreUnitColide = true;
+            m_oMoveByDirectionData.m_dwDurationTime = oMoveByDirectionState.m_dwDurationTime;
+            m_oMoveByDirectionData.m_fSpeedRate = oMoveByDirectionState.m_fSpeedRate;
+            m_oMoveByDirectionData.m_bFromServer = true;
 
             m_oMoveByDirectionData.m_bNeedSyncToServer = false;
 

@@ -457,7 +457,7 @@ namespace OBBENOR
       {
         roVecResultPath.Add(new CFloatVector2(m_path[i * 3] * 100.0f, m_path[i * 3 + 2] * 100.0f));
       }
-      return true;
+      return oSrcPos != oDestPos && pathCount >= 2;
     }
   }
 }

@@ -301,6 +301,8 @@ namespace OBBENOR
         public double m_dLastControlRunUpdateDistance;
         public double m_dDiscreteSegmentDeltaX;
         public double m_dDiscreteSegmentDeltaY;
+        public uint m_dwDurationTime;
+        public float m_fSpeedRate;
     }
     public struct SMoveByTrackState
     {

@@ -180,6 +180,18 @@ namespace OBBENOR.Tests
             Assert.Equal(new CFloatVector2(4f, 3f), oUnit.MoveController.RealCurPos);
             _FramesUntilStop(oUnit);
             Assert.Equal(new CFloatVector2(4f, 6f), oUnit.MoveController.RealCurPos);
+
+            SMoveByDirectionState oDirectionState = new SMoveByDirectionState();
+            oDirectionState.m_oControlRunStartPos = oBase.CurPos;
+            oDirectionState.m_dwControlRunStartLocalTimeStamp = m_oCallBack.m_dwNow;
+            oDirectionState.m_dDiscreteSegmentDeltaY = BlockDefine.sm_fMinCheckDistance;
+            oDirectionState.m_dwDurationTime = 1000;
+            oDirectionState.m_fSpeedRate = 1f;
+            oBase.SyncMoveByDirectionState(ref oDirectionState, EMoveType.Run, 0);
+            SceneExample.Frame(m_oScene, m_oCallBack, 500);
+            Assert.Equal(new CFloatVector2(4f, 8f), oUnit.MoveController.RealCurPos);
+            _FramesUntilStop(oUnit);
+            Assert.InRange(oUnit.MoveController.RealCurPos.m_fY, 9.5f, 10f);
         }
 
         [Fact]
