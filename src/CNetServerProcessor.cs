@@ -561,9 +561,16 @@ namespace OBBENOR
             {
                 oPeerLink.GetProtocolProcessor().RpcTimerMgr = oRpcTimerMgr;
                 oPeerLink.GetProtocolProcessor().CurMaxRpcTimerID = dwCurMaxRpcTimerID;
-                foreach (CRpcTimer oRpcTimer in oRpcTimerMgr.Values)
+                foreach (KeyValuePair<uint, CRpcTimer> oPair in new List<KeyValuePair<uint, CRpcTimer>>(oRpcTimerMgr))
                 {
-                    oRpcTimer.ProtocolProcessor = oPeerLink.GetProtocolProcessor();
+                    oPair.Value.ProtocolProcessor = oPeerLink.GetProtocolProcessor();
+                    // an RPC that timed out while the session waited has ended; no reply answers it again
+                    if (!oPair.Value.HasWait())
+                    {
+                        oRpcTimerMgr.Remove(oPair.Key);
+                        oPair.Value.Destructor();
+                        m_oRpcTimerCacheObjMgr.Release(oPair.Value);
+                    }
                 }
             }
 

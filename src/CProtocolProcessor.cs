@@ -213,7 +213,7 @@ namespace OBBENOR
                 System.Collections.Generic.List<RpcTimeOutHandlerDelegate> OnRpcTimeOutDelegateList = m_pNetServerProcessor.ProtocolCfgMgr.GetRpcTimeOutHandlerDelegate(dwRpcID);
                 if (OnRpcTimeOutDelegateList != null && OnRpcTimeOutDelegateList.Count > 0)
                 {
-                    RpcTimeOutMessage pRpcTimeOutMessage = new RpcTimeOutMessage(OnRpcTimeOutDelegateList, dwRpcID, roArg);
+                    RpcTimeOutMessage pRpcTimeOutMessage = new RpcTimeOutMessage(OnRpcTimeOutDelegateList, dwRpcID, roArg.Clone());
                     GetNetServerProcessor().Dispatcher.PostMessage(pRpcTimeOutMessage);
                 }
 
@@ -535,12 +535,12 @@ namespace OBBENOR
                 {
                     if (oLuaRes1 != null && oLuaRes1.Length > 1)
                     {
-                        RpcReplyMessage pRpcReplyMessage = new RpcReplyMessage(OnRpcDelegateList, pRpc.GetProtocolID(), pRpcTimer.GetArg(), pRes, oLuaRes1[1]);
+                        RpcReplyMessage pRpcReplyMessage = new RpcReplyMessage(OnRpcDelegateList, pRpc.GetProtocolID(), pRpcTimer.GetArg().Clone(), pRes, oLuaRes1[1]);
                         GetNetServerProcessor().Dispatcher.PostMessage(pRpcReplyMessage);
                     }
                     else
                     {
-                        RpcReplyMessage pRpcReplyMessage = new RpcReplyMessage(OnRpcDelegateList, pRpc.GetProtocolID(), pRpcTimer.GetArg(), pRes, null);
+                        RpcReplyMessage pRpcReplyMessage = new RpcReplyMessage(OnRpcDelegateList, pRpc.GetProtocolID(), pRpcTimer.GetArg().Clone(), pRes, null);
                         GetNetServerProcessor().Dispatcher.PostMessage(pRpcReplyMessage);
                     }
                 }

@@ -406,6 +406,12 @@ namespace OBBENOR
 			if (m_oSocket == null) return;
 			try
 			{
+				// a refused or failed connect is writable too on some platforms, with the error set
+				if (m_bConnected == false && m_oSocket.Poll(0, SelectMode.SelectError))
+				{
+					_Dispose();
+					return;
+				}
 				if (m_bConnected == false || m_oSendBuf.Size() > 0)
 				{
 					if (m_oSocket.Poll(0, SelectMode.SelectWrite))

@@ -108,6 +108,38 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
+        public void AReplyHandlerKeepsItsOwnArgumentWhenAnEarlierHandlerCallsAgain()
+        {
+            using (CGameServer oServer = _Server())
+            using (CTestClient oClient = new CTestClient())
+            {
+                List<string> oVecLog = oClient.m_oCallBack.m_oVecLog;
+                uint dwLinkID = oClient.Connect(oServer.Port);
+                oClient.m_pProcessor.AddRpcHandlerDelegate(CRpcTest.CALL_ID, (dwID, oArg, oRes, oExtend) =>
+                {
+                    oVecLog.Add("rpc handler " + ((CTestValue)oArg).m_dwValue + " " + ((CTestValue)oRes).m_dwValue);
+                    if (((CTestValue)oArg).m_dwValue == 11)
+                    {
+                        oClient.m_pProcessor.CallRpc(dwLinkID, CRpcTest.CALL_ID, new CTestValue(20), 0, 0, true);
+                    }
+                });
+                for (uint dwValue = 11; dwValue <= 13; dwValue++)
+                {
+                    Assert.NotEqual(0u, oClient.m_pProcessor.CallRpc(dwLinkID, CRpcTest.CALL_ID, new CTestValue(dwValue), 0, 0, true));
+                }
+                // the three replies come in before any handler runs
+                while (oServer.RecvCount(CRpcTest.CALL_ID) < 3)
+                {
+                    System.Threading.Thread.Sleep(1);
+                }
+                System.Threading.Thread.Sleep(100);
+                oClient.WaitFor("rpc handler 20 20");
+                Assert.Equal(new[] { "rpc handler 11 11", "rpc handler 12 12", "rpc handler 13 13", "rpc handler 20 20" },
+                    oVecLog.FindAll(s => s.StartsWith("rpc handler")));
+            }
+        }
+
+        [Fact]
         public void N4_PeerCallIsAnsweredAtOnceOrThroughReplyDelayRpc()
         {
             using (CGameServer oServer = _Server())

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using GameServer;
 using Xunit;
@@ -14,8 +15,9 @@ namespace OBBENOR.Tests
     {
         private static CGameServer _Server()
         {
-            CGameServer oServer = new CGameServer(0, new uint[] { CRpcTest.CALL_ID, CRpcTest.SLOW_ID });
+            CGameServer oServer = new CGameServer(0, new uint[] { CRpcTest.CALL_ID, CRpcTest.SLOW_ID, CRpcTest.IGNORED_ID });
             oServer.IgnoreRpcID.Add(CRpcTest.SLOW_ID);
+            oServer.IgnoreRpcID.Add(CRpcTest.IGNORED_ID);
             return oServer;
         }
 
@@ -59,6 +61,7 @@ namespace OBBENOR.Tests
                 uint dwLinkID = oClient.Connect(oServer.Port);
                 ulong qwSessionID = oClient.m_oCallBack.m_qwSessionID;
                 Assert.NotEqual(0u, oClient.m_pProcessor.CallRpc(dwLinkID, CRpcTest.SLOW_ID, new CTestValue(8), 0, 0, true));
+                uint dwShortHandle = oClient.m_pProcessor.CallRpc(dwLinkID, CRpcTest.IGNORED_ID, new CTestValue(6), 0, 0, true);
 
                 oServer.DropLinks();
                 oClient.WaitFor("OnClose " + dwLinkID + " " + qwSessionID);
@@ -66,8 +69,15 @@ namespace OBBENOR.Tests
                 uint dwNewLinkID = oClient.Net.GetTcpLinkIDBySessionID(qwSessionID);
                 Assert.Contains("OnSessionReConnect " + dwNewLinkID, oVecLog);
                 Assert.NotEqual(dwLinkID, dwNewLinkID);
+                // the short RPC timed out while the session waited; its late answer on the new link is not taken
+                Assert.Contains("OnTimeOut 6", oVecLog);
+                byte[] pLateAnswer = new byte[8];
+                BitConverter.GetBytes(dwShortHandle).CopyTo(pLateAnswer, 0);
+                BitConverter.GetBytes(6u).CopyTo(pLateAnswer, 4);
+                oServer.Send(CRpcTest.IGNORED_ID, pLateAnswer);
                 Assert.NotEqual(0u, oClient.m_pProcessor.CallRpc(dwNewLinkID, CRpcTest.CALL_ID, new CTestValue(9), 0, 0, true));
                 oClient.WaitFor("OnReply 9 9");
+                Assert.DoesNotContain("OnReply 6 6", oVecLog);
 
                 oClient.WaitFor("OnTimeOut 8");
                 Assert.Single(oVecLog, "OnTimeOut 8");
@@ -154,6 +164,15 @@ namespace OBBENOR.Tests
                 Assert.True(oClient.Net.Send(dwLinkID, new byte[] { 1, 2, 255 }));
                 oClient.WaitFor("OnRecvStream " + dwLinkID + " 68656C6C6F");
                 oClient.WaitFor("OnRecvStream " + dwLinkID + " 0102FF");
+
+                // a refused connect ends in OnClose only
+                TcpListener oFree = new TcpListener(IPAddress.Loopback, 0);
+                oFree.Start();
+                ushort wDeadPort = (ushort)((IPEndPoint)oFree.LocalEndpoint).Port;
+                oFree.Stop();
+                uint dwDeadLinkID = oClient.Net.Connect(true, IPAddress.Loopback, wDeadPort, 3000);
+                oClient.WaitFor("OnClose " + dwDeadLinkID + " 0");
+                Assert.DoesNotContain("OnConnect " + dwDeadLinkID + " 0", oClient.m_oCallBack.m_oVecLog);
             }
         }
 
