@@ -1,7 +1,7 @@
 /*
  * The state of ListDictionary (Match.cs): its two parallel lists, null while empty, and the
- * enumerator's position, dictionary, current pair and
- * whether it gives DictionaryEntry items. It is never fixed-size nor synchronized.
+ * enumerator's position, dictionary, current pair and whether it gives DictionaryEntry items.
+ * It is never fixed-size nor synchronized.
  */
 using System.Collections;
 using System.Collections.Generic;

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using OBBENOR;
 
@@ -213,6 +214,16 @@ namespace OBBENOR.Tests
 		public void Dispose()
 		{
 			m_pProcessor.UnInit();
+		}
+
+		// A loopback port that was free a moment ago, where nothing listens.
+		public static ushort DeadPort()
+		{
+			TcpListener oFree = new TcpListener(IPAddress.Loopback, 0);
+			oFree.Start();
+			ushort wPort = (ushort)((IPEndPoint)oFree.LocalEndpoint).Port;
+			oFree.Stop();
+			return wPort;
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using GameServer;
 using Xunit;
 
@@ -51,10 +50,7 @@ namespace OBBENOR.Tests
                 Assert.True(oClient.m_pProcessor.SessionCloseByTcpLinkID(dwLinkID));
                 oClient.WaitFor("OnSessionClose " + dwLinkID + " " + qwSessionID);
 
-                TcpListener oFree = new TcpListener(IPAddress.Loopback, 0);
-                oFree.Start();
-                ushort wDeadPort = (ushort)((IPEndPoint)oFree.LocalEndpoint).Port;
-                oFree.Stop();
+                ushort wDeadPort = CTestClient.DeadPort();
                 uint dwDeadLinkID = oClient.m_pProcessor.SessionConnect(0, IPAddress.Loopback, wDeadPort, 1000);
                 oClient.WaitFor("OnSessionClose " + dwDeadLinkID + " 0");
                 Assert.DoesNotContain("OnSessionConnect " + dwDeadLinkID, oClient.m_oCallBack.m_oVecLog);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using GameServer;
 using Xunit;
@@ -166,10 +165,7 @@ namespace OBBENOR.Tests
                 oClient.WaitFor("OnRecvStream " + dwLinkID + " 0102FF");
 
                 // a refused connect ends in OnClose only
-                TcpListener oFree = new TcpListener(IPAddress.Loopback, 0);
-                oFree.Start();
-                ushort wDeadPort = (ushort)((IPEndPoint)oFree.LocalEndpoint).Port;
-                oFree.Stop();
+                ushort wDeadPort = CTestClient.DeadPort();
                 uint dwDeadLinkID = oClient.Net.Connect(true, IPAddress.Loopback, wDeadPort, 3000);
                 oClient.WaitFor("OnClose " + dwDeadLinkID + " 0");
                 Assert.DoesNotContain("OnConnect " + dwDeadLinkID + " 0", oClient.m_oCallBack.m_oVecLog);
