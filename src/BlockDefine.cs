@@ -499,7 +499,7 @@ namespace OBBENOR
 
             if (roCenterPoint == roRotatePoint)
             {
-                return oVector;
+                return roCenterPoint;
             }
 
             CFloatVector2 delTolV2 = roRotatePoint - roCenterPoint;
