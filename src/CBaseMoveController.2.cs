@@ -634,7 +634,7 @@ namespace OBBENOR
                     m_oVecTimeDilatation.RemoveAt(i);
                 }
                 //如果此次速度改变部分在dwTimeStamp之前，则把该项的结束时间设为dwTimeStamp
-                else if (bFreeze == m_oVecTimeDilatation[i].m_bFreeze)
+                else if (bFreeze == m_oVecTimeDilatation[i].m_bFreeze && m_oVecTimeDilatation[i].m_dwStartTimeStamp < dwTimeStamp)
                 {
                     m_oVecTimeDilatation[i].m_dwStopTimeStamp = dwTimeStamp;
                 }
