@@ -217,7 +217,7 @@ namespace OBBENOR
 
                         if (m_pSceneBase.HasBlock((int)m_pUnitBase.SampleNpcType, ref oWallEndPos, m_fAirHeight, m_pSceneBase.DynamicBlockProxy) && m_pSceneBase.IsUnderGrounded((int)m_pUnitBase.SampleNpcType, oWallEndPos.m_fX, oWallEndPos.m_fY, m_fAirHeight, m_pSceneBase.DynamicBlockProxy))
                         {// 两个可以走方向都不可以走，则往后走一点试试
-                            oWallEndPos = BlockDefine.GetLinePos(oWallEndPos, (float)BlockDefine.To360Angle(m_oMoveByTrackData.m_fWallDirection + (bAlongWallDirection ? 90 : -90)), 10);
+                            oWallEndPos = BlockDefine.GetLinePos(oWallEndPos, (float)BlockDefine.To360Angle(m_oMoveByTrackData.m_fWallDirection + 180), 10);
                         }
                     }
 
