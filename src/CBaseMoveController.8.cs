@@ -93,7 +93,7 @@ namespace OBBENOR
                     }
 
                     double fRatioHeight = (double)dwLeftTimeStamp / dwFollowTimeStamp;
-                    m_fAirHeight = (float)(m_oMoveFollowUnitData.m_fStartAirHeight + (m_oMoveFollowUnitData.m_bNofly ? m_oMoveFollowUnitData.m_fStartAirHeight : fTargetHeight - m_oMoveFollowUnitData.m_fStartAirHeight) * fRatioHeight);
+                    m_fAirHeight = (float)(m_oMoveFollowUnitData.m_fStartAirHeight + (m_oMoveFollowUnitData.m_bNofly ? 0 : fTargetHeight - m_oMoveFollowUnitData.m_fStartAirHeight) * fRatioHeight);
                     m_fAirHeight += fOffsetScale;
                 }
             }
