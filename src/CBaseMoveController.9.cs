@@ -327,7 +327,12 @@ namespace OBBENOR {
                         return uint.MaxValue;
                     }
                 case EBaseMoveMode.MoveByTrack: {
-                        return (uint)(m_oMoveByTrackData.m_dwMoveTypeMaxTime - (uint)((float)GetRealPassTimeWithDilatation(m_oMoveByTrackData.m_dwStartLocalTimeStamp, m_pSceneBase.SceneCallBack.GetCurTimeStamp()) / m_oMoveByTrackData.m_fTimeScale));
+                        uint dwPassTime = (uint)((float)GetRealPassTimeWithDilatation(m_oMoveByTrackData.m_dwStartLocalTimeStamp, m_pSceneBase.SceneCallBack.GetCurTimeStamp()) / m_oMoveByTrackData.m_fTimeScale);
+                        if(dwPassTime >= m_oMoveByTrackData.m_dwMoveTypeMaxTime) {
+                            return 0;
+                        }
+
+                        return (uint)(m_oMoveByTrackData.m_dwMoveTypeMaxTime - dwPassTime);
                     }
                 default: {
                         return 0;
@@ -517,7 +522,7 @@ namespace OBBENOR {
             m_oMoveFollowUnitData.m_fOffsetAngle = oMoveFollowUnitState.m_fOffsetAngle;
             m_oMoveFollowUnitData.m_fStartAirHeight = oMoveFollowUnitState.m_fStartAirHeight;
             CTrackInfo oTrackInfo = m_pUnitBase.SceneBase.SceneCallBack.GetTrackInfo(oMoveFollowUnitState.m_strTrackStr);
-            if (null != oTrackInfo && null != m_oMoveFollowUnitData.m_oTrackRange && m_oMoveFollowUnitData.m_oTrackRange.Track != oMoveFollowUnitState.m_strTrackStr)
+            if (null != oTrackInfo && (null == m_oMoveFollowUnitData.m_oTrackRange || m_oMoveFollowUnitData.m_oTrackRange.Track != oMoveFollowUnitState.m_strTrackStr))
             {
                 m_oMoveFollowUnitData.m_oTrackRange = new TrackRange(oTrackInfo, 1);
             }
