@@ -607,7 +607,7 @@ namespace OBBENOR
             _PredictActiveCurPos((uint)(dwCurTimeStamp - dwSyncTimeStamp), ref roActivateCurPos, AirHeight, fControlRunDirection, fSpeed, out oActivateCurPos, true);
 
             ///-----------------------确定坐标平滑处理----------------------------
-            if (BlockDefine.Distance2(ref m_oCurPos, ref oActivateCurPos) > sm_fSmoothProcessThreshold * sm_fSmoothProcessThreshold)
+            if (fSpeed > 0.0F && BlockDefine.Distance2(ref m_oCurPos, ref oActivateCurPos) > sm_fSmoothProcessThreshold * sm_fSmoothProcessThreshold)
             {
                 CFloatVector2 oTmpEndPos;
                 uint dwSmoothProcessTime = (uint)(BlockDefine.Distance(ref m_oCurPos, ref oActivateCurPos) / (fSpeed));
