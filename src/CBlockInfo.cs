@@ -365,7 +365,7 @@ namespace OBBENOR
             double fDirY = fMinCheckDistance * BlockDefine.Sin( fDirection );
 
             // 每条线段数量
-            int nSegment = ( int )(fDistance / fMinCheckDistance) + 1;
+            int nSegment = ( int )(fDistance / fMinCheckDistance);
 
             // 检查
             int nLastMove = CheckDiscreteLineMove( roPosFrom.m_fX, roPosFrom.m_fY, fAirHeight, fDirX, fDirY, 0, nSegment, poDynamicBlockInfo );
@@ -461,7 +461,7 @@ namespace OBBENOR
             double fDirY = fMinCheckDistance * BlockDefine.Sin( fAngle );
 
             // 每条线段数量
-            int nSegment = ( int )(BlockDefine.Distance( ref roPosFrom, ref roPosTo ) / fMinCheckDistance) + 1;
+            int nSegment = ( int )(BlockDefine.Distance( ref roPosFrom, ref roPosTo ) / fMinCheckDistance);
 
             // 检查
             int nLastMove = CheckDiscreteLineMove( roPosFrom.m_fX, roPosFrom.m_fY, fAirHeight, fDirX, fDirY, 0, nSegment, poDynamicBlockInfo );
@@ -985,6 +985,12 @@ namespace OBBENOR
             }
 
             m_strImage = strNewImage;
+
+            // 重建大格子数据
+            if( m_pBigData != null )
+            {
+                _InitBigRectData();
+            }
         }
 
         private uint _GetArrayOffset( URectIndex uRectIndex )

@@ -73,6 +73,14 @@ namespace OBBENOR.Tests
             Assert.True(m_oScene.GetCanStandPoint(null, ref oFrom, 0f, out oStand, 90f, 200.0, BlockDefine.sm_fMinCheckDistance, m_oScene.DynamicBlockProxy));
             Assert.False(_HasBlock(oStand));
             Assert.InRange(oStand.m_fX, 700f, 750f);
+
+            // a free target 5 cm short of the wall is reached; only the points up to it are checked
+            CFloatVector2 oStart = new CFloatVector2(300f, 500f);
+            CFloatVector2 oTo = new CFloatVector2(745f, 500f);
+            Assert.True(m_oScene.GetMaxLineMove(0, ref oStart, 0f, ref oTo, 50f, m_oScene.DynamicBlockProxy));
+            Assert.Equal(new CFloatVector2(745f, 500f), oTo);
+            Assert.True(m_oScene.GetMaxLineMove(0, oStart, 0f, 90f, 445f, out oTo, 50f, m_oScene.DynamicBlockProxy));
+            Assert.Equal(new CFloatVector2(745f, 500f), oTo);
         }
 
         [Fact]
