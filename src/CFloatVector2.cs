@@ -32,7 +32,8 @@ namespace OBBENOR
 
 		public override int GetHashCode()
 		{
-			return (int)(this.m_fX * 10000f + this.m_fY);
+			// Equality is approximate and not transitive, so every value shares one hash code.
+			return 0;
 		}
 
 		/// <summary>
