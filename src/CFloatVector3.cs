@@ -51,7 +51,7 @@ namespace OBBENOR
 
 		public override int GetHashCode()
 		{
-			return (int)(this.m_fX * 1000f * 1000f + this.m_fY * 1000f + this.m_fZ);
+			return 0;
 		}
 
 		/// <summary>
