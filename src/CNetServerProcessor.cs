@@ -169,6 +169,15 @@ namespace OBBENOR
                 m_oRpcTimerCacheObjMgr.UnInit();
             }
 
+            foreach (var vTimer in m_oMapSessionReconnectTimer.Values)
+            {
+                if (m_pTimerMgr != null)
+                {
+                    m_pTimerMgr.KillTimer(vTimer);
+                }
+            }
+            m_oMapSessionReconnectTimer.Clear();
+
             m_oVecAllRpcArg.Clear();
             m_oVecFreeRpcArg.Clear();
             m_pNetworkCallBack = null;
@@ -458,6 +467,12 @@ namespace OBBENOR
                         dwTcpLinkID = vKeyPairValue.Key;
                     }
                 }
+            }
+
+            _RemoveSessionReconnectTimer(qwSessionID);
+            if (dwTcpLinkID == 0 && NetworkCallBack != null)
+            {
+                NetworkCallBack.OnSessionClose(dwTcpLinkID, qwSessionID);
             }
 
             CPtcCloseSession ptcCloseSession = new CPtcCloseSession();

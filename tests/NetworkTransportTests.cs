@@ -191,5 +191,35 @@ namespace OBBENOR.Tests
                 Assert.DoesNotContain("OnTimeOut 1", oClient.m_oCallBack.m_oVecLog);
             }
         }
+
+        // A session that waits to reconnect ends when it is closed by ID (no more tries) or when
+        // the processor is torn down (its reconnect timer no longer fires).
+        [Fact]
+        public void ASessionWaitingToReconnectEndsAtSessionCloseOrUnInit()
+        {
+            using (CGameServer oServer = _Server())
+            {
+                CTestClient oClient = new CTestClient();
+                List<string> oVecLog = oClient.m_oCallBack.m_oVecLog;
+                oClient.m_oCallBack.m_bReconnect = true;
+                oClient.m_oCallBack.m_wReconnectPort = CTestClient.DeadPort();
+                uint dwLinkID = oClient.Connect(oServer.Port);
+                ulong qwSessionID = oClient.m_oCallBack.m_qwSessionID;
+                oServer.DropLinks();
+                oClient.WaitFor("OnClose " + dwLinkID + " " + qwSessionID);
+                Assert.True(oClient.Net.SessionCloseBySessionID(qwSessionID));
+                Assert.Contains("OnSessionClose 0 " + qwSessionID, oVecLog);
+                int nCount = oVecLog.Count;
+                System.Diagnostics.Stopwatch oWatch = System.Diagnostics.Stopwatch.StartNew();
+                oClient.WaitUntil(() => oWatch.ElapsedMilliseconds > 1500, "the reconnect delay");
+                Assert.Equal(nCount, oVecLog.Count);
+
+                uint dwSecondLinkID = oClient.Connect(oServer.Port);
+                oServer.DropLinks();
+                oClient.WaitFor("OnClose " + dwSecondLinkID + " " + oClient.m_oCallBack.m_qwSessionID);
+                oClient.Dispose();
+                oClient.m_oTimerMgr.Update((ulong)Environment.TickCount64 + 5000);
+            }
+        }
     }
 }
