@@ -53,8 +53,8 @@ namespace OBBENOR
             if (dwPos > m_dwSize)
                 return false;
 
-            Clear();
             Reserve(dwPos + dwLen);
+            Clear();
             Array.Copy(pBeg, 0, m_pData, dwPos, dwLen);
             if (dwPos + dwLen > m_dwSize)
                 m_dwSize = dwPos + dwLen;
@@ -182,7 +182,11 @@ namespace OBBENOR
         {
             uint dwCap = 16;
             while (dwSize > dwCap)
+            {
+                if (dwCap >= 0x80000000u)
+                    return dwSize;
                 dwCap <<= 1;
+            }
             return dwCap;
         }
 
