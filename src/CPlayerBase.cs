@@ -31,7 +31,7 @@ namespace OBBENOR
 
         public void Profile(StringBuilder sb)
         {
-            sb.AppendFormat("============= Account = {0} =================", m_qwAccountID);
+            sb.AppendFormat("============= Account = {0} =================\n", m_qwAccountID);
             sb.AppendFormat("\tIsSelfAccount = {0}\n", m_bIsSelfAccount);
             sb.Append("\n");
         }
