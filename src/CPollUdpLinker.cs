@@ -244,6 +244,16 @@ namespace OBBENOR
             }
             catch (System.Exception)
             {
+                if (m_oSocket != null)
+                {
+                    m_oSocket.Close();
+                    m_oSocket = null;
+                }
+                if (m_oSocket2 != null)
+                {
+                    m_oSocket2.Close();
+                    m_oSocket2 = null;
+                }
                 return false;
             }
 
@@ -818,7 +828,8 @@ namespace OBBENOR
             // bytes. Writes larger than one packet are also buffered, so _OnSend can split them.
             if (m_oListPrioritySendPack.Size() > 0
                 || m_oSendBuf.Size() > 0
-                || nLen > MAX_LOGIC_DATA_PACKET_SIZE)
+                || nLen > MAX_LOGIC_DATA_PACKET_SIZE
+                || !m_bConnected)
             {
                 if (!m_oSendBuf.Write(pData, nLen))
                 {
@@ -1083,6 +1094,12 @@ namespace OBBENOR
                 {
                     m_oSocket2 = null;
                 }
+            }
+
+            if (m_oSocket != null)
+            {
+                m_oSocket.Close();
+                m_oSocket = null;
             }
 
             if (m_bHasOnClose == false)
