@@ -390,7 +390,6 @@ namespace OBBENOR
                                 strName = pRpc.GetName();
                             }
                             CLogProcessor.Instance().LOG_CRI("Process Error ProtocolID:{0}, {1}", dwPtcID, strName);
-                            return;
                         }
                     }
 
