@@ -41,7 +41,11 @@ namespace OBBENOR
             pTemp.Init(false, 0, null, null);
             if (m_oRpcTag != null) pTemp.m_oRpcTag = (CRpcTag)m_oRpcTag.Clone();
             if (m_pData != null) pTemp.m_pData = m_pData.Clone();
-            if (m_oOctetsStream != null) pTemp.m_oOctetsStream.PushBack(m_oOctetsStream.Data(), m_oOctetsStream.Size());
+            if (m_oOctetsStream != null)
+            {
+                pTemp.m_oOctetsStream = new COctetsStream();
+                pTemp.m_oOctetsStream.PushBack(m_oOctetsStream.Data(), m_oOctetsStream.Size());
+            }
             return pTemp;
         }
 
