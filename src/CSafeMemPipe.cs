@@ -236,7 +236,7 @@ namespace OBBENOR
         {
             if (m_oListMemPipe.Count == 0)
             {
-                return new ArraySegment<byte>(null, 0, 0);
+                return new ArraySegment<byte>(new byte[0], 0, 0);
             }
 
             return m_oListMemPipe.First.Value.TryFirstSerialRead();
