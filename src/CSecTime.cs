@@ -57,7 +57,7 @@ namespace OBBENOR
             }
             else
             {
-                m_qwStartTickCount = (ulong)System.Environment.TickCount;
+                m_qwStartTickCount = (ulong)System.Environment.TickCount64;
             }
         }
 
@@ -88,7 +88,7 @@ namespace OBBENOR
             }
             else
             {
-                m_qwStartTickCount = (ulong)System.Environment.TickCount;
+                m_qwStartTickCount = (ulong)System.Environment.TickCount64;
             }
         }
 
@@ -110,7 +110,7 @@ namespace OBBENOR
             }
             else
             {
-                qwRealTime = (ulong)System.Environment.TickCount;
+                qwRealTime = (ulong)System.Environment.TickCount64;
             }
             if (qwRealTime > m_qwStartTickCount)
             {
@@ -130,7 +130,7 @@ namespace OBBENOR
             }
             else
             {
-                qwRealTime = (ulong)System.Environment.TickCount;
+                qwRealTime = (ulong)System.Environment.TickCount64;
             }
             if (qwRealTime > m_qwStartTickCount)
             {
@@ -151,7 +151,7 @@ namespace OBBENOR
             }
             else
             {
-                qwRealTime = (ulong)System.Environment.TickCount;
+                qwRealTime = (ulong)System.Environment.TickCount64;
             }
 
             if (qwRealTime > m_qwStartTickCount)
