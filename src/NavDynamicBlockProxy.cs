@@ -337,7 +337,7 @@ namespace OBBENOR
 
       double discreteSegmentDeltaX = fMinCheckDistance * BlockDefine.Cos(fDirection);
       double discreteSegmentDeltaY = fMinCheckDistance * BlockDefine.Sin(fDirection);
-      int toIndex = (int)(fDistance / fMinCheckDistance) + 1;
+      int toIndex = (int)(fDistance / fMinCheckDistance);
       int checkToIndex = CheckDiscreteLineMove(nSampleNpcType, roPosFrom.m_fX, roPosFrom.m_fY,
           fAirHeight, discreteSegmentDeltaX, discreteSegmentDeltaY, 0, toIndex);
       if (checkToIndex == toIndex)
@@ -368,7 +368,7 @@ namespace OBBENOR
       float fAngle = BlockDefine.GetAngle(ref roPosFrom, ref roPosTo);
       double discreteSegmentDeltaX = fMinCheckDistance * BlockDefine.Cos(fAngle);
       double discreteSegmentDeltaY = fMinCheckDistance * BlockDefine.Sin(fAngle);
-      int toIndex = (int)(BlockDefine.Distance(ref roPosFrom, ref roPosTo) / fMinCheckDistance) + 1;
+      int toIndex = (int)(BlockDefine.Distance(ref roPosFrom, ref roPosTo) / fMinCheckDistance);
       int checkToIndex = CheckDiscreteLineMove(nSampleNpcType, roPosFrom.m_fX, roPosFrom.m_fY,
           fAirHeight, discreteSegmentDeltaX, discreteSegmentDeltaY, 0, toIndex);
       if (checkToIndex == toIndex)
@@ -403,7 +403,7 @@ namespace OBBENOR
 
     public override int CheckDiscreteLineMove(int nSampleNpcType, float fPosXFrom, float fPosYFrom, float fAirHeight, double fDiscreteSegmentDeltaX, double fDiscreteSegmentDeltaY, int nFromIndex, int nToIndex)
     {
-      return _CheckDiscreteLineMove(nSampleNpcType, fPosXFrom / 100.0f, fAirHeight, fPosYFrom / 100.0f, fDiscreteSegmentDeltaX, fDiscreteSegmentDeltaY, nFromIndex, nToIndex);
+      return _CheckDiscreteLineMove(nSampleNpcType, fPosXFrom / 100.0f, fAirHeight, fPosYFrom / 100.0f, fDiscreteSegmentDeltaX / 100.0, fDiscreteSegmentDeltaY / 100.0, nFromIndex, nToIndex);
     }
     public override bool CheckLineMove(int nSampleNpcType, CFloatVector2 roPosFrom, float fAirHeight, CFloatVector2 roPosTo, float fMinCheckDistance, bool bNotCheckFrom)
     {
