@@ -88,14 +88,14 @@ namespace OBBENOR
                     }
                 }
 
-                if (('{' == rstrDataValue[nStart]) || ('[' == rstrDataValue[nStart]) || ('(' == rstrDataValue[nStart]) ||
-                    ('<' == rstrDataValue[nStart]))
+                if ((nYinHao == 0) && (('{' == rstrDataValue[nStart]) || ('[' == rstrDataValue[nStart]) || ('(' == rstrDataValue[nStart]) ||
+                    ('<' == rstrDataValue[nStart])))
                 {
                     bracket++;
                 }
 
-                if (('}' == rstrDataValue[nStart]) || (']' == rstrDataValue[nStart]) || (')' == rstrDataValue[nStart]) ||
-                    ('>' == rstrDataValue[nStart]))
+                if ((nYinHao == 0) && (('}' == rstrDataValue[nStart]) || (']' == rstrDataValue[nStart]) || (')' == rstrDataValue[nStart]) ||
+                    ('>' == rstrDataValue[nStart])))
                 {
                     bracket--;
                 }

@@ -15,6 +15,9 @@ namespace OBBENOR.Tests
             string[] astrArgs;
             Assert.True(StringUtility.ParseParam(" a, \"b c\";\t42 ", out astrArgs));
             Assert.Equal(new[] { "a", "b c", "42" }, astrArgs);
+            // a bracket inside quotes is text
+            Assert.True(StringUtility.ParseParam("\"x)\", 1", out astrArgs));
+            Assert.Equal(new[] { "x)", "1" }, astrArgs);
         }
 
         [Fact]
