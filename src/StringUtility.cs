@@ -165,7 +165,7 @@ namespace OBBENOR
             }
             else if (t.IsEnum)
             {
-                Marshal((Int32)pData);
+                Marshal(Convert.ChangeType(pData, Enum.GetUnderlyingType(t)));
             }
             else if (t.GetInterface("IList") != null)
             {
@@ -183,6 +183,7 @@ namespace OBBENOR
                     nIndex++;
                     Marshal(elem);
                 }
+                Marshal(")");
             }
             else if (t.GetInterface("IDictionary") != null)
             {
@@ -204,8 +205,9 @@ namespace OBBENOR
                     Marshal(pair.Value);
                     Marshal("}");
                 }
+                Marshal(")");
             }
-            else if (t.BaseType == typeof(CData))
+            else if (typeof(CData).IsAssignableFrom(t))
             {
                 Marshal(pData as CData);
             }                 
@@ -237,7 +239,8 @@ namespace OBBENOR
             K key = container.Keys.FirstOrDefault();
             try
             {
-                key = (K)Convert.ChangeType(strValueName, key.GetType());
+                Type keyType = key != null ? key.GetType() : typeof(K);
+                key = (K)(keyType.IsEnum ? Enum.Parse(keyType, strValueName) : Convert.ChangeType(strValueName, keyType));
             }
             catch (Exception e)
             {
