@@ -564,6 +564,7 @@ public class TSVReader: IDisposable
 			catch (Exception ex)
 			{
 				CLogProcessor.Instance().LOG_CRI("Invalid value {0}: {1}", valueString, ex.ToString());
+				result = _CreateInstance(elementType);
 			}
 		}
 		else
@@ -573,8 +574,9 @@ public class TSVReader: IDisposable
 			{
 				result = Convert.ChangeType(valueString, elementType);
 			}
-			catch
+			catch (Exception ex)
 			{
+				CLogProcessor.Instance().LOG_CRI("Invalid value {0}: {1}", valueString, ex.ToString());
 			}
 		}
 		return result;
