@@ -292,6 +292,12 @@ namespace OBBENOR
 					m_bSending = false;
 					m_pReadSendBufLock.UnLock();
 				}
+				else
+				{
+					m_pReadSendBufLock.Lock();
+					m_bSending = false;
+					m_pReadSendBufLock.UnLock();
+				}
 				ArraySegment<byte> segment = m_oSendBuf.TryFirstSerialRead();
 				if ( segment.Count > 0)
 				{
@@ -378,8 +384,13 @@ namespace OBBENOR
 				{
 					m_oSocket.Connect(dwRemoteIP, wRemotePort);
 				}
-				catch (Exception)
+				catch (SocketException e)
 				{
+					if (e.SocketErrorCode != SocketError.WouldBlock &&
+						e.SocketErrorCode != SocketError.InProgress)
+					{
+						_Dispose();
+					}
 					return true;
 				}
 			}
@@ -508,7 +519,7 @@ namespace OBBENOR
 						return;
 					}
 					int nBytesTransferred = m_oSocket.Send(segment.Array, segment.Offset, segment.Count, SocketFlags.None, out eError);
-					if (nBytesTransferred < 0)
+					if (eError != SocketError.Success)
 					{
 						if (eError != SocketError.Interrupted &&
 							eError != SocketError.WouldBlock)
