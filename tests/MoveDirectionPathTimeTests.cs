@@ -6,8 +6,8 @@ using Xunit;
 namespace OBBENOR.Tests
 {
     /// <summary>
-    /// Moves by direction (S2), by path and at constant speed (S4), time dilatation (S9) and the
-    /// scene's clocks (S14), on the example's map (wall.bmp: a wall over x = 7.5..8.5 m up to
+    /// Moves by direction, by path and at constant speed, time dilatation and the
+    /// scene's clocks, on the example's map (wall.bmp: a wall over x = 7.5..8.5 m up to
     /// y = 10 m) through the example's caller classes; the unit runs at 4 m/s.
     /// </summary>
     public class MoveDirectionPathTimeTests
@@ -55,7 +55,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S2_ControlRunMovesThatWayStopsSlidesAlongTheWallAndSkillSteerChargeAndAfraidDriveIt()
+        public void ControlRunMovesThatWayStopsSlidesAlongTheWallAndSkillSteerChargeAndAfraidDriveIt()
         {
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 3f, 5f);
             CMoveController oMove = oUnit.MoveController;
@@ -104,7 +104,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S4_PathAndConstantSpeedMovesEndWhereTheirArgumentsSay()
+        public void PathAndConstantSpeedMovesEndWhereTheirArgumentsSay()
         {
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 3f, 5f);
             CMoveController oMove = oUnit.MoveController;
@@ -174,7 +174,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S9_DilatationHalvesTheDistanceRunInItsWindow()
+        public void DilatationHalvesTheDistanceRunInItsWindow()
         {
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 3f, 1f);
             CMoveController oMove = oUnit.MoveController;
@@ -189,7 +189,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S14_ServerAndLocalTimeConvertAfterABenchmarkAndPauseResumeKeepsTheFrameTime()
+        public void ServerAndLocalTimeConvertAfterABenchmarkAndPauseResumeKeepsTheFrameTime()
         {
             ExampleScene oOnline = new ExampleScene();
             Assert.True(oOnline.Init(m_oScene.TimerMgr, m_oCallBack.m_dwNow, true, false, 1, new ExampleFileReader(AppContext.BaseDirectory),

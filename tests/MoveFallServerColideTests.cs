@@ -6,7 +6,7 @@ using Xunit;
 namespace OBBENOR.Tests
 {
     /// <summary>
-    /// Free fall and jumps (S7), server correction (S8) and unit collision queries (S10) on the
+    /// Free fall and jumps, server correction and unit collision queries on the
     /// example's map (wall over x = 7.5..8.5 m up to y = 10 m). Base controller positions are
     /// centimetres, air heights metres.
     /// </summary>
@@ -59,7 +59,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S7_AIFallFallsOverFramesFallToGroundAndDashFallLandAndReportSmallJumpLandsAhead()
+        public void AIFallFallsOverFramesFallToGroundAndDashFallLandAndReportSmallJumpLandsAhead()
         {
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 3f, 5f);
             CMoveController oMove = oUnit.MoveController;
@@ -116,7 +116,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S8_ServerStopSetPosCorrectionTimerAndSyncedStatesPlaceTheUnit()
+        public void ServerStopSetPosCorrectionTimerAndSyncedStatesPlaceTheUnit()
         {
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 3f, 5f);
             CBaseMoveController oBase = oUnit.MoveController.BaseMoveController;
@@ -195,7 +195,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S10_CollisionQueriesFindTheUnitInTheWayAndNothingElsewhere()
+        public void CollisionQueriesFindTheUnitInTheWayAndNothingElsewhere()
         {
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 3f, 5f);
             ExampleUnit oInWay = SceneExample.AddUnit(m_oScene, m_oCallBack, 2, 5f, 5f);

@@ -5,7 +5,7 @@ using Xunit;
 namespace OBBENOR.Tests
 {
     /// <summary>
-    /// S5: a unit follows another on the example's map, in the open row y = 13 m above the wall.
+    /// A unit follows another on the example's map, in the open row y = 13 m above the wall.
     /// Unit 1 follows, unit 2 is the target; frames of 50 ms are stepped by the callback's clock.
     /// </summary>
     public class MoveFollowTests
@@ -60,7 +60,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S5_NavigateFollowCatchesUpTrailsAMovingTargetAndStopsWithinKeepDistanceWithArrive()
+        public void NavigateFollowCatchesUpTrailsAMovingTargetAndStopsWithinKeepDistanceWithArrive()
         {
             _NewScene(5f, false, 1f);
             int nNavigateStop = 0;
@@ -89,7 +89,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S5_AIRunSkillAndBulletFollowEndAtTheirKeepDistanceFromTheTarget()
+        public void AIRunSkillAndBulletFollowEndAtTheirKeepDistanceFromTheTarget()
         {
             _NewScene(9f);
             Assert.True(m_oFollower.MoveController.AIRunFollowUnitMove(2, 5000, 0f));

@@ -7,7 +7,7 @@ using Xunit;
 namespace OBBENOR.Tests
 {
     /// <summary>
-    /// S6: track moves on the example's map, in the open rows above the wall. The track files are
+    /// Track moves on the example's map, in the open rows above the wall. The track files are
     /// written at run time into a folder of their own, as CTrackInfo.Init reads them: a uint frame
     /// count, then per frame ms (uint), r (m), theta, h (m) and face (floats).
     /// </summary>
@@ -106,7 +106,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S6_DashStateTrackAndSpiralMoveOverTimeAndEndInStop()
+        public void DashStateTrackAndSpiralMoveOverTimeAndEndInStop()
         {
             CMoveController oMove = m_oUnit.MoveController;
             Assert.Equal(1000u, m_oCallBack.m_oMapTrack["line"].Duration);
@@ -139,7 +139,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S6_MultiTrackBlendsChangeMultiTrackSwitchesAndTheUnitStopsOnceWhenTheTracksEnd()
+        public void MultiTrackBlendsChangeMultiTrackSwitchesAndTheUnitStopsOnceWhenTheTracksEnd()
         {
             CMoveController oMove = m_oUnit.MoveController;
             List<CFloatVector2> oVecStopAt = new List<CFloatVector2>();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace OBBENOR.Tests
 {
-    // Jobs N1-N5 against the stand-in game server on loopback, driven as a game's loop drives them.
+    // Sessions, protocols and RPC against the stand-in game server on loopback, driven as a game's loop drives them.
     [Collection("Network")]
     public class NetworkTests
     {
@@ -39,7 +39,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N1_SessionConnectsClosesAndRefusedConnectIsReportedClosed()
+        public void SessionConnectsClosesAndRefusedConnectIsReportedClosed()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -58,7 +58,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N2_ProtocolsComeBackThroughProcessAndHandlersWithSendHandlersAround()
+        public void ProtocolsComeBackThroughProcessAndHandlersWithSendHandlersAround()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -82,7 +82,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N3_CallRpcReachesReplyOrTimeOut()
+        public void CallRpcReachesReplyOrTimeOut()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -136,7 +136,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N4_PeerCallIsAnsweredAtOnceOrThroughReplyDelayRpc()
+        public void PeerCallIsAnsweredAtOnceOrThroughReplyDelayRpc()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -155,7 +155,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N5_ProtocolAndRpcWithoutTemplateGoThroughLua()
+        public void ProtocolAndRpcWithoutTemplateGoThroughLua()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace OBBENOR.Tests
 {
-    // Jobs N6-N12 against the stand-in game server on loopback. CTcpProcessor's transport modes are
+    // Keep-alive, reconnect and the transport modes against the stand-in game server on loopback. CTcpProcessor's transport modes are
     // static, so the network test classes share one collection and never run at the same time.
     [Collection("Network")]
     public class NetworkTransportTests
@@ -30,7 +30,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N6_KeepLiveIsSentAndAnsweredAndASilentPeerIsClosed()
+        public void KeepLiveIsSentAndAnsweredAndASilentPeerIsClosed()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -49,7 +49,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N7_DroppedSessionReconnectsAndAPendingRpcEndsOnceOnTheNewLink()
+        public void DroppedSessionReconnectsAndAPendingRpcEndsOnceOnTheNewLink()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -85,7 +85,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N8_ProtocolAndRpcRoundTripWithCompression()
+        public void ProtocolAndRpcRoundTripWithCompression()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -96,7 +96,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N9_ProtocolAndRpcRoundTripWithEncryption()
+        public void ProtocolAndRpcRoundTripWithEncryption()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -109,7 +109,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N10_SessionProtocolAndRpcOverUdp()
+        public void SessionProtocolAndRpcOverUdp()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -130,7 +130,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N11_AsyncTcpRoundTripAndLocalCloseIsReported()
+        public void AsyncTcpRoundTripAndLocalCloseIsReported()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())
@@ -151,7 +151,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void N12_RawStreamLinkSendsStringAndBytesAndReceivesTheEcho()
+        public void RawStreamLinkSendsStringAndBytesAndReceivesTheEcho()
         {
             using (CGameServer oServer = _Server())
             using (CTestClient oClient = new CTestClient())

@@ -33,7 +33,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S1_InitAddUnitRemoveUnitPostTheirMessagesAndPlayersComeFromTheCallBack()
+        public void InitAddUnitRemoveUnitPostTheirMessagesAndPlayersComeFromTheCallBack()
         {
             Assert.NotNull(m_oScene);
             List<string> oVecSeen = new List<string>();
@@ -58,7 +58,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void B1_TheMapLoadsAndItsWallBlocksPointsLinesAndStandingPoints()
+        public void TheMapLoadsAndItsWallBlocksPointsLinesAndStandingPoints()
         {
             Assert.Equal(32u, m_oScene.BlockInfo.GetRectNumX());
             Assert.Equal(32u, m_oScene.BlockInfo.GetRectNumY());
@@ -84,7 +84,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void B2_NavigateGoesAroundTheWallFindCanMovePosLeavesItAndAClosedRoomHasNoPath()
+        public void NavigateGoesAroundTheWallFindCanMovePosLeavesItAndAClosedRoomHasNoPath()
         {
             CTileBaseDynamicBlockProxy oProxy = (CTileBaseDynamicBlockProxy)m_oScene.DynamicBlockProxy;
             CFloatVector2 oSrc = new CFloatVector2(300f, 500f);
@@ -108,7 +108,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S3_MoveToDestWalksAroundTheWallToBehindItThenStops()
+        public void MoveToDestWalksAroundTheWallToBehindItThenStops()
         {
             List<CFloatVector2> oVecStopAt = new List<CFloatVector2>();
             m_oCallBack.MessageDispatcher().AddHandler(Message_StopMove.MessageType, m => oVecStopAt.Add(((Message_StopMove)m).m_oCurPos));

@@ -54,7 +54,7 @@ namespace OBBENOR.Tests
         private ExampleSceneCallBack m_oCallBack = new ExampleSceneCallBack();
 
         [Fact]
-        public void B3_BoxAndBmpMouldBlocksAreAddedFoundByNameAndRemoved()
+        public void BoxAndBmpMouldBlocksAreAddedFoundByNameAndRemoved()
         {
             ExampleScene oScene = WorldScene.New(m_oCallBack);
             CTileBaseDynamicBlockProxy oProxy = (CTileBaseDynamicBlockProxy)oScene.DynamicBlockProxy;
@@ -85,7 +85,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void B3_EditorBlocksComeFromTheBinFileBesideTheMap()
+        public void EditorBlocksComeFromTheBinFileBesideTheMap()
         {
             // gate.bin: the block "gate" closes the gap above the wall (cells x 15..16, y 20..31)
             ExampleScene oScene = WorldScene.New(m_oCallBack, "wall.bmp", "data/world/gate");
@@ -126,7 +126,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void B4_FreeCellsJoinedByAnyOfEightStepsShareARegionNumberAndBlockedCellsHaveNone()
+        public void FreeCellsJoinedByAnyOfEightStepsShareARegionNumberAndBlockedCellsHaveNone()
         {
             ExampleScene oScene = WorldScene.New(m_oCallBack);
             ushort wOutside = WorldScene.BlockNumber(oScene, 300f, 500f);
@@ -144,7 +144,7 @@ namespace OBBENOR.Tests
     public class WorldDebugLineTests
     {
         [Fact]
-        public void B5_ShowBlockPostsTheOutlinesOfBlockedCellsAndHideBlockTakesThemBack()
+        public void ShowBlockPostsTheOutlinesOfBlockedCellsAndHideBlockTakesThemBack()
         {
             ExampleSceneCallBack oCallBack = new ExampleSceneCallBack();
             ExampleScene oScene = WorldScene.New(oCallBack);

@@ -34,7 +34,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S11_ChangeSceneBlockLoadsTheNewMapAndMovesBlockedUnitsTowardsItsCentre()
+        public void ChangeSceneBlockLoadsTheNewMapAndMovesBlockedUnitsTowardsItsCentre()
         {
             List<string> oVecSeen = new List<string>();
             Dispatcher oDispatcher = m_oCallBack.MessageDispatcher();
@@ -58,7 +58,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S12_ADoorClosesAPassageAndOpensIt()
+        public void ADoorClosesAPassageAndOpensIt()
         {
             List<string> oVecSeen = new List<string>();
             m_oCallBack.MessageDispatcher().AddHandler(Message_DoorChange.MessageType, m =>
@@ -84,7 +84,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S12_ATransferDoorSendsAUnitInItToItsTargetOnTheDoorTimerUntilItCloses()
+        public void ATransferDoorSendsAUnitInItToItsTargetOnTheDoorTimerUntilItCloses()
         {
             ExampleUnit oUnit = SceneExample.AddUnit(m_oScene, m_oCallBack, 1, 10f, 2f);
             Assert.True(m_oScene.OpenTransferDoor(3, 10f, 2f, 1f, 1f, 0f, 14f, 1.5f, 200, true));
@@ -113,7 +113,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void S13_CrossBlockNavigateWalksToTheTransferDoorIntoTheClosedRoomAndOnToTheDestination()
+        public void CrossBlockNavigateWalksToTheTransferDoorIntoTheClosedRoomAndOnToTheDestination()
         {
             List<EMoveType> oVecMoveType = new List<EMoveType>();
             m_oCallBack.MessageDispatcher().AddHandler(Message_StartMove.MessageType, m => oVecMoveType.Add(((Message_StartMove)m).m_eMoveType));
