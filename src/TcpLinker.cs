@@ -285,19 +285,13 @@ namespace OBBENOR
 			}
 			else
 			{
+				m_pReadSendBufLock.Lock();
 				if ((m_stSendSocketAsyncEventArg.SocketError == SocketError.Success) && (m_stSendSocketAsyncEventArg.BytesTransferred > 0))
 				{
-					m_pReadSendBufLock.Lock();
 					m_oSendBuf.Discard(m_stSendSocketAsyncEventArg.BytesTransferred);
-					m_bSending = false;
-					m_pReadSendBufLock.UnLock();
 				}
-				else
-				{
-					m_pReadSendBufLock.Lock();
-					m_bSending = false;
-					m_pReadSendBufLock.UnLock();
-				}
+				m_bSending = false;
+				m_pReadSendBufLock.UnLock();
 				ArraySegment<byte> segment = m_oSendBuf.TryFirstSerialRead();
 				if ( segment.Count > 0)
 				{
