@@ -122,7 +122,7 @@ namespace OBBENOR
         CNavDynamicBlockProxy._SetMoveTarget(m_pUnitBase.MoveController.AgentID, oDest.m_fX, fDestHeight, oDest.m_fY, false, false);
         #endregion
 
-        m_oAgentMoveData.m_dwStartLocalTimeStamp = nServerTimeStamp;
+        m_oAgentMoveData.m_dwStartLocalTimeStamp = m_pSceneBase.SceneCallBack.GetCurTimeStamp();
         m_oAgentMoveData.m_oFinalPos = oDest;
         m_oAgentMoveData.m_oLastPos = new CFloatVector2();
         m_oAgentMoveData.m_fKeepDistance = keepdistance;
@@ -214,7 +214,7 @@ namespace OBBENOR
             return false;
         }
 
-        uint dwCurSimServerTime = GetRealPassTimeWithDilatation(m_oMoveByTrackData.m_dwStartLocalTimeStamp, nServerTimeStamp);
+        uint dwCurSimServerTime = GetRealPassTimeWithDilatation(m_oMoveByTrackData.m_dwStartLocalTimeStamp, m_pSceneBase.ServerTime2LocalTime(nServerTimeStamp));
         // 最大锁移动时间
         if (dwMoveTypeMaxTime == uint.MaxValue)
         {

@@ -225,6 +225,10 @@ namespace OBBENOR
                 Clear();
                 return os;
             }
+            if (dwSize > os.Size() - os.GetCurReadPos())
+            {
+                throw new Exception("Octets::UnMarshal, can't pop any more data\n");
+            }
             Resize(dwSize);
             os.PopFront(Begin(), dwSize);
 

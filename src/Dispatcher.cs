@@ -2,7 +2,7 @@
  * Routes messages to handlers registered per numeric message type, using the type as an index into
  * three arrays sized once at construction. SendMessage dispatches a message at once, while
  * PostMessage queues it for Update, which drains the queue using the same dispatch steps. While a
- * type is being dispatched, its number sits on top of the updating stack, so AddHandler and
+ * type is being dispatched, its number sits on the updating stack, so AddHandler and
  * RemoveHandler calls for that type are parked in pending sets and applied after the handler loop.
  * After dispatch, a message marked NeedCached is handed to the cache manager kept for its concrete
  * class.
@@ -108,8 +108,8 @@ namespace OBBENOR
             }
 
             // Popped before the pending changes are applied, so the stack again holds only the
-            // outer dispatches.
-            updating.Pop();
+            // outer dispatches; after a handler's ClearMessage it is already empty.
+            updating.TryPop(out _);
 
             //Remove
             foreach (var handle in handlersToRemoved[msg.Type])
@@ -143,9 +143,9 @@ namespace OBBENOR
             if (type >= handlers.Length)
                 return;
 
-            // The change applies immediately unless this type is the innermost one being
-            // dispatched, and the same handler is not added twice.
-            if (updating.Count == 0 || updating.Peek() != type)
+            // The change applies immediately unless this type is being dispatched, even under
+            // another type's dispatch, and the same handler is not added twice.
+            if (!updating.Contains(type))
             {
                 if (!handlers[type].Contains(handler))
                 {
@@ -164,7 +164,7 @@ namespace OBBENOR
         {
             if (type >= handlers.Length)
                 return;
-            if (updating.Count == 0 || updating.Peek() != type)
+            if (!updating.Contains(type))
             {
                 handlers[type].Remove(handler);
             }
@@ -210,7 +210,7 @@ namespace OBBENOR
             if (type >= handlers.Length)
                 return;
 
-            if (updating.Count == 0 || updating.Peek() != type)
+            if (!updating.Contains(type))
             {
                 if (!handlers[type].Contains(handler))
                 {
@@ -265,7 +265,7 @@ namespace OBBENOR
                     }
                 }
 
-                updating.Pop();
+                updating.TryPop(out _);
 
                 //Remove
                 foreach (var handle in handlersToRemoved[msg.Type])

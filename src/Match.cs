@@ -123,7 +123,7 @@ namespace OBBENOR.common
         {
             get
             {
-                return keys;
+                return keys ?? new List<K>();
             }
         }
 
@@ -134,7 +134,7 @@ namespace OBBENOR.common
         {
             get
             {
-                return values;
+                return values ?? new List<V>();
             }
         }
 
@@ -183,7 +183,7 @@ namespace OBBENOR.common
         {
             get
             {
-                return keys;
+                return keys ?? new List<K>();
             }
         }
 
@@ -194,7 +194,7 @@ namespace OBBENOR.common
         {
             get
             {
-                return values;
+                return values ?? new List<V>();
             }
         }
 

@@ -113,6 +113,10 @@ namespace OBBENOR
 
         public IStringBuilder Marshal(object pData)
         {
+            if (pData == null)
+            {
+                return Marshal("null");
+            }
             Type t = pData.GetType();
 
             if (t == typeof(string))

@@ -54,5 +54,28 @@ namespace OBBENOR.Tests
             oDispatcher.Update();
             Assert.Equal(2, nCount);
         }
+
+        [Fact]
+        public void HandlersThatChangeAnOuterDispatchOrClearTheQueueLeaveItWhole()
+        {
+            var oDispatcher = new Dispatcher(4);
+            var oVecSeen = new List<string>();
+            System.Action<Message> pFirst = msg => oVecSeen.Add("first");
+            oDispatcher.AddHandler(1, pFirst);
+            oDispatcher.AddHandler(1, msg => oDispatcher.SendMessage(new CTestMessage(2)));
+            oDispatcher.AddHandler(1, msg => oVecSeen.Add("third"));
+            // type 2's handler drops type 1's first handler while type 1 is still being dispatched
+            oDispatcher.AddHandler(2, msg => oDispatcher.RemoveHandler(1, pFirst));
+            oDispatcher.SendMessage(new CTestMessage(1));
+            Assert.Equal(new[] { "first", "third" }, oVecSeen);
+            oDispatcher.SendMessage(new CTestMessage(1));
+            Assert.Equal(new[] { "first", "third", "third" }, oVecSeen);
+
+            oDispatcher.AddHandler(3, msg => oDispatcher.ClearMessage());
+            oDispatcher.PostMessage(new CTestMessage(1));
+            oDispatcher.SendMessage(new CTestMessage(3));
+            oDispatcher.Update();
+            Assert.Equal(3, oVecSeen.Count);
+        }
     }
 }

@@ -139,6 +139,27 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
+        public void AStateTimeLimitCountsFromTheServerStampTakenToLocalTime()
+        {
+            // an online scene whose server clock runs 100 s ahead of the local one
+            ExampleScene oOnline = new ExampleScene();
+            Assert.True(oOnline.Init(m_oScene.TimerMgr, m_oCallBack.m_dwNow, true, false, 1, new ExampleFileReader(AppContext.BaseDirectory),
+                m_oCallBack, 1, false, "wall.bmp", SceneExample.RECT_WIDTH, 0f, 0f));
+            oOnline.UpdateServerBenchmarkTimeStamp(m_oCallBack.m_dwNow + 100000);
+            CBaseMoveController oBase = SceneExample.AddUnit(oOnline, m_oCallBack, 2, 3f, 11f).MoveController.BaseMoveController;
+            Assert.True(oBase.MoveByTrack(m_oCallBack.m_dwNow + 100000, 0, oBase.CurPos, 0f, 90f, 90f, null, m_oCallBack.m_oMapTrack["line"],
+                EMoveType.HitBackStart, 0, 1f, 1f, 1f, true));
+            SceneExample.Frame(oOnline, m_oCallBack, 100);
+            // 100 ms into the 1 s track, a state allows 100 ms more
+            Assert.True(oBase.MoveByTrackState(m_oCallBack.m_dwNow + 100000, EMoveType.HitBackEnd, 0, 0, false, 0, 100, true, uint.MaxValue));
+            SceneExample.Frame(oOnline, m_oCallBack, 50);
+            Assert.Equal(EBaseMoveMode.MoveByTrack, oBase.MoveMode);
+            SceneExample.Frame(oOnline, m_oCallBack, 50);
+            Assert.Equal(EBaseMoveMode.FreeFall, oBase.MoveMode);      // the track ends in the air
+            oOnline.UnInit();
+        }
+
+        [Fact]
         public void MultiTrackBlendsChangeMultiTrackSwitchesAndTheUnitStopsOnceWhenTheTracksEnd()
         {
             CMoveController oMove = m_oUnit.MoveController;

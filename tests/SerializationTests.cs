@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using OBBENOR.common;
 using Xunit;
@@ -63,6 +64,22 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
+        public void OctetsRoundTripAndALengthPastTheStreamEndIsRefused()
+        {
+            var os = new COctetsStream();
+            var oSrc = new COctets();
+            oSrc.Resize(3);
+            oSrc.Marshal(os);
+            var oDst = new COctets();
+            oDst.UnMarshal(os);
+            Assert.Equal(3u, oDst.Size());
+
+            os.PushBackCompactUint32(1000);
+            os.Marshal(7);
+            Assert.Throws<Exception>(() => oDst.UnMarshal(os));
+        }
+
+        [Fact]
         public void MarshallableObjectsRoundTripAloneAndInAList()
         {
             var os = new COctetsStream();
@@ -91,6 +108,8 @@ namespace OBBENOR.Tests
             oSrc.Marshal(os);
 
             var oDst = new ListDictionary<string, int>();
+            Assert.Empty(oDst.Keys);
+            Assert.Empty(oDst.Values);
             oDst["stale"] = 0;
             oDst.UnMarshal(os);
 

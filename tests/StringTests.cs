@@ -37,7 +37,8 @@ namespace OBBENOR.Tests
             sb.Marshal((object)new List<int> { 1, 2, 3 });
             sb.Marshal(" ");
             sb.Marshal((object)new Dictionary<string, bool> { { "k", true } });
-            Assert.Equal("[3](1,2,3) [1]({k,True})", sb.ToString());
+            sb.Marshal((object)new List<string> { "a", null });
+            Assert.Equal("[3](1,2,3) [1]({k,True})[2](a,null)", sb.ToString());
         }
     }
 }
