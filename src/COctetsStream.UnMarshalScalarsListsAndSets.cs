@@ -302,6 +302,10 @@ namespace OBBENOR
                 str = "";
                 return this;
             }
+            else if (tmp1 > m_oOctets.Size() - m_dwCurReadPos)
+            {
+                throw new Exception("OctetsStream::UnMarshal, can't pop any more string data\n");
+            }
             else
             {
                 str = Encoding.UTF8.GetString(m_oOctets.Data(), (int)m_dwCurReadPos, (int)tmp1);

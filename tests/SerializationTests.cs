@@ -64,7 +64,7 @@ namespace OBBENOR.Tests
         }
 
         [Fact]
-        public void OctetsRoundTripAndALengthPastTheStreamEndIsRefused()
+        public void OctetsRoundTripAndALengthPastTheStreamEndIsRefusedForOctetsAndStrings()
         {
             var os = new COctetsStream();
             var oSrc = new COctets();
@@ -77,6 +77,10 @@ namespace OBBENOR.Tests
             os.PushBackCompactUint32(1000);
             os.Marshal(7);
             Assert.Throws<Exception>(() => oDst.UnMarshal(os));
+            os.Clear();
+            os.PushBackCompactUint32(5);
+            os.Marshal((byte)'a');
+            Assert.Throws<Exception>(() => os.UnMarshalString());
         }
 
         [Fact]
